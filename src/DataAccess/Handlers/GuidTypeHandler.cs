@@ -1,0 +1,24 @@
+using System;
+using System.Data;
+using Dapper;
+
+namespace LuggageBox.BasicStructure.DataAccess.Handlers;
+
+internal class GuidTypeHandler : SqlMapper.TypeHandler<Guid>
+{
+    /// <summary>
+    /// Writes lower-case text, while GuidNullTypeHandler writes upper case. The same Guid can
+    /// therefore be stored as two different strings, and SQLite text comparison is case-sensitive.
+    /// </summary>
+    public override void SetValue(IDbDataParameter parameter, Guid value)
+    {
+        parameter.Value = value.ToString();
+    }
+
+    public override Guid Parse(object value)
+    {
+        // Throws on null or on text that is not a Guid. Both upper and lower case are accepted.
+        var result = new Guid(value.ToString());
+        return result;
+    }
+}

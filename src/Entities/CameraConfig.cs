@@ -1,0 +1,18 @@
+namespace LuggageBox.BasicStructure.Entities
+{
+    /// <summary>
+    /// Connection details for one surveillance camera.
+    /// </summary>
+    public class CameraConfig
+    {
+        public string IpAddress { get; set; }
+
+        public int Port { get; set; }
+
+        public string User { get; set; }
+
+        public string Password { get; set; }
+
+        public string DeviceName { get; set; }
+    }
+}

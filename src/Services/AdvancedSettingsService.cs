@@ -1,0 +1,458 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using LuggageBox.BasicStructure.DataAccess.Controller;
+using LuggageBox.BasicStructure.Entities;
+using LuggageBox.BasicStructure.Entities.Enums;
+using LuggageBox.BasicStructure.Helpers;
+using LuggageBox.BasicStructure.Interfaces;
+using LuggageBox.BasicStructure.OptionsModels;
+using Newtonsoft.Json;
+using Serilog;
+
+namespace LuggageBox.BasicStructure.Services
+{
+    /// <summary>
+    /// Reads and writes device settings through the data controller; most methods log a failure and
+    /// rethrow it unchanged.
+    /// </summary>
+    public class AdvancedSettingsService : IAdvancedSettingsService
+    {
+        private readonly AdvancedSettingsDataController _advancedSettingsDataController;
+        private static ILogger Logger => Log.Logger.ForContext<AdvancedSettingsService>();
+        
+        public AdvancedSettingsService(AdvancedSettingsDataController advancedSettingsDataController)
+        {
+            _advancedSettingsDataController = advancedSettingsDataController;
+        }
+
+        public async Task<bool> Create(AdvancedSettings model)
+        {
+            // A null model returns false without touching storage; exceptions from the create call
+            // are not logged here.
+            if (model == null) return false;
+
+            var res = await _advancedSettingsDataController.CreateAsync(model);
+            return res;
+        }
+
+        public async Task<AdvancedSettings> GetById(Guid id)
+        {
+            try
+            {
+                // An empty id returns null without a lookup, so callers cannot tell it apart from
+                // a missing row.
+                if (id == Guid.Empty) return null;
+                var settings = await _advancedSettingsDataController.GetByIdAsync(id);
+
+                return settings;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        public async Task<AdvancedSettings> GetByType(TypeAdvancedSetting type)
+        {
+            try
+            {
+                var settings = await _advancedSettingsDataController.GetByTypeAsync(type);
+
+                return settings;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        public async Task<string> GetOptionsByType(TypeAdvancedSetting type)
+        {
+            try
+            {
+                var settings = await _advancedSettingsDataController.GetOptionsByTypeAsync(type);
+
+                return settings;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        public async Task<IEnumerable<AdvancedSettings>> GetAll()
+        {
+            try
+            {
+                var settings = await _advancedSettingsDataController.GetAllAsync();
+
+                return settings;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Builds one options object from every stored setting; a type with no row leaves its
+        /// property unset, and a later row of the same type overwrites an earlier one.
+        /// </summary>
+        public async Task<CommonOptionsModel> GetSettingsOptions()
+        {
+            try
+            {
+                var settingsList = await _advancedSettingsDataController.GetAllAsync();
+                var newModel = new CommonOptionsModel();
+
+                // Each row's Options column holds JSON for the model matching its Type; Enabled
+                // always comes from the row, not from the JSON.
+                foreach (var settingItem in settingsList)
+                {
+                    // Types without a case here are skipped silently.
+                    switch (settingItem.Type)
+                    {
+                        case TypeAdvancedSetting.AirQualitiesSensor:
+                            // If Options is invalid JSON the exception ends the whole method, so
+                            // one bad row prevents returning any settings; if it is the JSON
+                            // literal null, reading Port throws.
+                            var options1 = JsonConvert.DeserializeObject<AirQualitiesSensorOptionsModel>(settingItem.Options);
+                            newModel.AirQualitiesSensorOptionsModel = new AirQualitiesSensorOptionsModel
+                            {
+                                Enabled = settingItem.Enabled, 
+                                Port = options1.Port
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.Fan:
+                            var options2 = JsonConvert.DeserializeObject<FanOptionsModel>(settingItem.Options);
+                            newModel.FanOptionsModel = new FanOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                Relay = options2.Relay,
+                                CallbackUrl = options2.CallbackUrl
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.Siren:
+                            var options3 = JsonConvert.DeserializeObject<SirenOptionsModel>(settingItem.Options);
+                            newModel.SirenOptionsModel = new SirenOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                Relay = options3.Relay
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.ClimateControl:
+                            var options4 = JsonConvert.DeserializeObject<ClimateControlOptionsModel>(settingItem.Options);
+                            newModel.ClimateControlOptionsModel = new ClimateControlOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                HumidityFan = options4.HumidityFan,
+                                HumidityFanDeviation = options4.HumidityFanDeviation,
+                                TemperatureFan = options4.TemperatureFan,
+                                TemperatureFanDeviation = options4.TemperatureFanDeviation,
+                                TemperatureHeatElem = options4.TemperatureHeatElem,
+                                TemperatureHeatElemDeviation = options4.TemperatureHeatElemDeviation
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.Speaker:
+                            // Only Enabled is copied for this type; any other fields in the JSON
+                            // are dropped.
+                            var options5 = JsonConvert.DeserializeObject<SpeakerOptionsModel>(settingItem.Options);
+                            newModel.SpeakerOptionsModel = new SpeakerOptionsModel
+                            {
+                                Enabled = settingItem.Enabled
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.HeatingElement:
+                            var options6 = JsonConvert.DeserializeObject<HeatElemOptionsModel>(settingItem.Options);
+                            newModel.HeatElemOptionsModel = new HeatElemOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                Relay = options6.Relay,
+                                CallbackUrl = options6.CallbackUrl
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.StackLight:
+                            var options7 = JsonConvert.DeserializeObject<StackLightOptionsModel>(settingItem.Options);
+                            newModel.StackLightOptionsModel = new StackLightOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                Port = options7.Port,
+                                SlaveId = options7.SlaveId,
+                                MaxLeftLedCount = options7.MaxLeftLedCount,
+                                MaxRightLedCount = options7.MaxRightLedCount
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.TemperatureHumidity:
+                            var options8 = JsonConvert.DeserializeObject<TempHumOptionsModel>(settingItem.Options);
+                            newModel.TempHumOptionsModel = new TempHumOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                GpioPin = options8.GpioPin
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.ExternalDevicesCommunicator:
+                            var options9 = JsonConvert.DeserializeObject<ExternalDevicesOptionsModel>(settingItem.Options);
+                            newModel.ExternalDevicesOptionsModel = new ExternalDevicesOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                Port = options9.Port
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.PowerMeterSensor:
+                            // As with the speaker, only Enabled is kept, so the deserialized
+                            // options are read but not used.
+                            var options10 = JsonConvert.DeserializeObject<PowerMeterOptionsModel>(settingItem.Options);
+                            newModel.PowerMeterOptionsModel = new PowerMeterOptionsModel
+                            {
+                                Enabled = settingItem.Enabled
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.PresenceSensor:
+                            var options11 = JsonConvert.DeserializeObject<PresenceOptionsModel>(settingItem.Options);
+                            newModel.PresenceOptionsModel = new PresenceOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                CallbackUrl = options11.CallbackUrl
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.DoorSensor:
+                            // Only Enabled is kept for the door sensor.
+                            var options12 = JsonConvert.DeserializeObject<DoorOptionsModel>(settingItem.Options);
+                            newModel.DoorOptionsModel = new DoorOptionsModel
+                            {
+                                Enabled = settingItem.Enabled
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.BarcodeScanner:
+                            var options13 = JsonConvert.DeserializeObject<BarcodeScannerOptionsModel>(settingItem.Options);
+                            newModel.BarcodeScannerOptionsModel = new BarcodeScannerOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                CallbackUrl = options13.CallbackUrl,
+                                Port = options13.Port,
+                                BaudRate = options13.BaudRate
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.Intrusion:
+                            var options14 = JsonConvert.DeserializeObject<IntrusionOptionsModel>(settingItem.Options);
+                            newModel.IntrusionOptionsModel = new IntrusionOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                CallbackUrl = options14.CallbackUrl
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.LocksStatusControl:
+                            var options15 = JsonConvert.DeserializeObject<LocksStatusControlOptionsModel>(settingItem.Options);
+                            newModel.LocksStatusControlOptionsModel = new LocksStatusControlOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                EnabledLedAutoSequence = options15.EnabledLedAutoSequence,
+                                CallbackUrl = options15.CallbackUrl
+                            };
+                            break;
+
+                        case TypeAdvancedSetting.MasterStackLight:
+                            var options16 = JsonConvert.DeserializeObject<MasterStackLightOptionsModel>(settingItem.Options);
+                            newModel.MasterStackLightOptionsModel = new MasterStackLightOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                Relay = options16.Relay
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.MainLight:
+                            var options17 = JsonConvert.DeserializeObject<MainLightOptionsModel>(settingItem.Options);
+                            newModel.MainLightOptionsModel = new MainLightOptionsModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                Relay = options17.Relay
+                            };
+                            break;
+                        
+                        case TypeAdvancedSetting.ScreenAdvertisement:
+                            // Advertisement, orientation and interval are copied from JSON;
+                            // Enabled still comes from the row.
+                            var options18 = JsonConvert.DeserializeObject<ScreenAdvertisementOptionalModel>(settingItem.Options);
+                            newModel.ScreenAdvertisementOptionalModel = new ScreenAdvertisementOptionalModel
+                            {
+                                Enabled = settingItem.Enabled,
+                                Advertisement = options18.Advertisement,
+                                VideoOrientation = options18.VideoOrientation,
+                                TimeInterval = options18.TimeInterval
+                            };
+                            break;
+                    }
+                }
+
+                return newModel;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        public async Task<bool> Update(AdvancedSettings model)
+        {
+            try
+            {
+                var res = await _advancedSettingsDataController.UpdateAsync(model);
+                return res;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        public async Task<bool> UpdateEnabledStatus(Guid id, bool enabled)
+        {
+            try
+            {
+                var res = await _advancedSettingsDataController.UpdateEnabledStatusAsync(id, enabled);
+                return res;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        public async Task<bool> UpdateEnabledStatus(TypeAdvancedSetting type, bool enabled)
+        {
+            try
+            {
+                var res = await _advancedSettingsDataController.UpdateEnabledStatusAsync(type, enabled);
+                return res;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        public async Task<bool> UpdateOptions(TypeAdvancedSetting type, string options)
+        {
+            try
+            {
+                var res = await _advancedSettingsDataController.UpdateOptionsAsync(type, options);
+                return res;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Serializes the whole model, including its Enabled field, into the Options column; the
+        /// row's own Enabled flag is left as it is.
+        /// </summary>
+        public async Task<bool> UpdateOptions(TypeAdvancedSetting type, ClimateControlOptionsModel options)
+        {
+            try
+            {
+                var serialized = JsonConvert.SerializeObject(options);
+                var res = await _advancedSettingsDataController.UpdateOptionsAsync(type, serialized);
+                return res;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+        
+        /// <summary>
+        /// Only GpioPin goes into the stored JSON, while Enabled is written to the row's column, so
+        /// the flag is not kept twice.
+        /// </summary>
+        public async Task<bool> UpdateOptionsAndEnabledStatus(TypeAdvancedSetting type, TempHumOptionsModel options)
+        {
+            try
+            {
+                // A null options argument throws here and is logged and rethrown.
+                var serialized = JsonConvert.SerializeObject(new
+                {
+                    GpioPin = options.GpioPin
+                });
+                var res = await _advancedSettingsDataController.UpdateOptionsAndEnabledStatusAsync(type, options.Enabled, serialized);
+                return res;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        public async Task<bool> UpdateOptionsAndEnabledStatus(TypeAdvancedSetting type, bool enabled, string options)
+        {
+            try
+            {
+                var res = await _advancedSettingsDataController.UpdateOptionsAndEnabledStatusAsync(type, enabled, options);
+                return res;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        public async Task<bool> Delete(Guid id)
+        {
+            try
+            {
+                var res = await _advancedSettingsDataController.DeleteAsync(id);
+                return res;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// The id argument is ignored; every settings row is removed.
+        /// </summary>
+        public async Task<bool> RemoveAll(Guid id)
+        {
+            try
+            {
+                var res = await _advancedSettingsDataController.RemoveAll();
+                return res;
+            }
+            catch (Exception ex)
+            {
+                Logger.Here().Error(ex, ex.Message);
+                throw;
+            }
+        }
+    }
+}

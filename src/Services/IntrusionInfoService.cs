@@ -1,0 +1,101 @@
+using LuggageBox.BasicStructure.DataAccess.Controller;
+using LuggageBox.BasicStructure.Entities;
+using LuggageBox.BasicStructure.Helpers;
+using LuggageBox.BasicStructure.Interfaces;
+using Serilog;
+
+namespace LuggageBox.BasicStructure.Services;
+/// <summary>
+/// Stores forced-open incidents and tracks whether each one was cancelled and whether the server
+/// has been told.
+/// </summary>
+public class IntrusionInfoService : IIntrusionInfoService
+{
+    #region fields
+    
+    private readonly IntrusionInfoDataController _intrusionInfoData;
+    private static ILogger Logger => Log.Logger.ForContext<IntrusionInfoService>();
+    
+    #endregion
+    
+    public IntrusionInfoService(IntrusionInfoDataController intrusionInfoData)
+    {
+        _intrusionInfoData = intrusionInfoData;
+    }
+
+    public async Task<bool> Create(IntrusionInfo model)
+    {
+        // A null model is rejected with false instead of reaching the store.
+        if (model == null) return false;
+        
+        var res = await _intrusionInfoData.CreateAsync(model);
+        return res;
+    }
+
+    public async Task<IEnumerable<IntrusionInfo>> GetAll()
+    {
+        var res = await _intrusionInfoData.GetAllAsync();
+        return res;
+    }
+
+    public async Task<IntrusionInfo> GetById(Guid id)
+    {
+        try
+        {
+            // An empty id returns null without a query, the same result as an id that is not
+            // found.
+            if (id == Guid.Empty) return null;
+            var info = await _intrusionInfoData.GetByIdAsync(id);
+            return info;
+        }
+        catch (Exception ex)
+        {
+            Logger.Here().Error(ex, ex.Message);
+            throw;
+        }
+    }
+    
+    /// <summary>
+    /// Yields incidents whose server notification flag is still unset, for resending.
+    /// </summary>
+    public async Task<IEnumerable<IntrusionInfo>> GetAllNotNotifiedServer()
+    {
+        try
+        {
+            var info = await _intrusionInfoData.GetAllNotNotifiedServerAsync();
+            return info;
+        }
+        catch (Exception ex)
+        {
+            Logger.Here().Error(ex, ex.Message);
+            throw;
+        }
+    }
+
+    public async Task<bool> Update(IntrusionInfo model)
+    {
+        var res = await _intrusionInfoData.UpdateAsync(model);
+        return res;
+    }
+    
+    public async Task<bool> UpdateStatus(Guid id, bool canceled)
+    {
+        var res = await _intrusionInfoData.UpdateStatusAsync(id, canceled);
+        return res;
+    }
+    /// <summary>
+    /// Only the notification flag changes; the cancelled status set by UpdateStatus is left as
+    /// stored.
+    /// </summary>
+    public async Task<bool> UpdateNotifiedServer(Guid id, bool notified)
+    {
+        var res = await _intrusionInfoData.UpdateNotifiedServerAsync(id, notified);
+        return res;
+    }
+
+    public async Task<bool> Delete(Guid id)
+    {
+        var res = await _intrusionInfoData.DeleteAsync(id);
+        return res;
+    }
+}
