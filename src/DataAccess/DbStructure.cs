@@ -1,3 +1,5 @@
+using LuggageBox.BasicStructure.Entities.Enums;
+
 namespace LuggageBox.BasicStructure.DataAccess
 {
     /// <summary>
@@ -342,24 +344,24 @@ namespace LuggageBox.BasicStructure.DataAccess
         public static readonly string InsertAdvancedSettingsInTable = $@"
 				BEGIN TRANSACTION;				
 					INSERT INTO ""AdvancedSettings"" VALUES 
-					(""B7685A7E-651D-4B79-A007-6143453C496B"",""Temperature and Humidity"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.TemperatureAndHumiditySensor}, ""0"", ""{{'GpioPin':4}}""),
-					(""7BE2E0BB-9810-4285-9E64-6A1869D02303"",""Fan"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.Fan}, ""0"", ""{{'Relay':0,'CallbackUrl': []}}""),
-					(""27B1A291-6D80-4919-9E5A-FF9ED7337F71"",""Heating Element"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.HeatingElement}, ""0"", ""{{'Relay':1,'CallbackUrl': []}}""),
-					(""FEA5FD97-B9A3-4A1F-97BD-E2E62120CFCB"",""Speaker"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.Speaker}, ""0"", ""{{}}""),
-					(""C86E008E-2502-4B5A-96C8-45A8BD59864D"",""Siren"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.Siren}, ""0"", ""{{'Relay':4}}""),
-					(""FFCE70B6-9840-4D0E-89AA-AD17696F2437"",""Stack Light"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.StacksLight}, ""0"", ""{{'Port':null, 'SlaveId':240, 'MaxLeftLedCount':330, 'MaxRightLedCount':330}}""), 
-					(""D37EA45F-930D-4808-AD6A-8649ED0DCA11"",""Climate Control"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.ClimateControl}, ""0"", ""{{'TemperatureFan':null, 'TemperatureFanDeviation':null, 'HumidityFan':null, 'HumidityFanDeviation':null, 'TemperatureHeatElem':null, 'TemperatureHeatElemDeviation':null }}""),
-					(""26E1CB07-6F5B-4A12-B599-DDD61D3CD1F3"",""Air Qualities Sensor"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.AirQualitiesSensor}, ""0"", ""{{'Port':null}}""),
-					(""E8C3837D-ABB9-457B-94F1-45B73C3B85B1"",""External Devices Communicator"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.ExternalDevicesCommunicator}, ""0"", ""{{'Port':null}}""),
-					(""56736A24-227A-4CBB-8054-0DEB125F9ADA"",""Power Meter Sensor"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.PowerMeterSensor}, ""0"", ""{{}}""),
-					(""1CAEB31D-0514-41BF-A727-00383382C2E7"",""Presence Sensor"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.PresenceSensor}, ""0"", ""{{'CallbackUrl': []}}""),
-					(""5DBB7721-4F1A-4B11-A45E-28610E5D2AC5"",""Door Sensor"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.DoorSensor}, ""0"", ""{{}}""),
-					(""5A7DAF95-2C6E-4BF2-B0C5-67E0612E9CFF"",""Barcode Scanner"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.BarcodeScanner}, ""1"", ""{{'Port':null,'BaudRate':9600, 'CallbackUrl': ['http://localhost:52756/api/Callback/Barcode']}}""),
-					(""A2D3DB65-7A1B-414B-A97B-9EA0EAC7DEB0"",""Intrusion Control"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.IntrusionControl}, ""1"", ""{{'CallbackUrl': []}}""),
-					(""AEE7AF41-33C3-4BBB-98DA-E68CFAC1029C"",""Locks Status Control"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.LocksStatusControl}, ""1"", ""{{'EnabledLedAutoSequence':0, 'CallbackUrl': []}}""),
-					(""E3A3732F-B1AD-4ECA-A566-CC7E4EE5A88F"",""Master Stack Light"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.MasterStackLight}, ""1"", ""{{'Relay':3 }}""),
-					(""A376A92B-F444-415C-953A-7D4423E58198"",""Main Light"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.MainLight}, ""1"", ""{{'Relay':2 }}""),
-					(""747A60A1-B197-4CE6-8421-58D6D533F85C"",""Screen Advertising"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.ScreenAdvertising}, ""0"", ""{{'TimeInterval': 0, 'VideoOrientation': '', 'Advertisement': '' }}"");
+					(""B7685A7E-651D-4B79-A007-6143453C496B"",""Temperature and Humidity"",  {(int)TypeAdvancedSetting.TemperatureHumidity}, ""0"", ""{{'GpioPin':4}}""),
+					(""7BE2E0BB-9810-4285-9E64-6A1869D02303"",""Fan"",  {(int)TypeAdvancedSetting.Fan}, ""0"", ""{{'Relay':0,'CallbackUrl': []}}""),
+					(""27B1A291-6D80-4919-9E5A-FF9ED7337F71"",""Heating Element"",  {(int)TypeAdvancedSetting.HeatingElement}, ""0"", ""{{'Relay':1,'CallbackUrl': []}}""),
+					(""FEA5FD97-B9A3-4A1F-97BD-E2E62120CFCB"",""Speaker"",  {(int)TypeAdvancedSetting.Speaker}, ""0"", ""{{}}""),
+					(""C86E008E-2502-4B5A-96C8-45A8BD59864D"",""Siren"",  {(int)TypeAdvancedSetting.Siren}, ""0"", ""{{'Relay':4}}""),
+					(""FFCE70B6-9840-4D0E-89AA-AD17696F2437"",""Stack Light"",  {(int)TypeAdvancedSetting.StackLight}, ""0"", ""{{'Port':null, 'SlaveId':240, 'MaxLeftLedCount':330, 'MaxRightLedCount':330}}""), 
+					(""D37EA45F-930D-4808-AD6A-8649ED0DCA11"",""Climate Control"",  {(int)TypeAdvancedSetting.ClimateControl}, ""0"", ""{{'TemperatureFan':null, 'TemperatureFanDeviation':null, 'HumidityFan':null, 'HumidityFanDeviation':null, 'TemperatureHeatElem':null, 'TemperatureHeatElemDeviation':null }}""),
+					(""26E1CB07-6F5B-4A12-B599-DDD61D3CD1F3"",""Air Qualities Sensor"",  {(int)TypeAdvancedSetting.AirQualitiesSensor}, ""0"", ""{{'Port':null}}""),
+					(""E8C3837D-ABB9-457B-94F1-45B73C3B85B1"",""External Devices Communicator"",  {(int)TypeAdvancedSetting.ExternalDevicesCommunicator}, ""0"", ""{{'Port':null}}""),
+					(""56736A24-227A-4CBB-8054-0DEB125F9ADA"",""Power Meter Sensor"",  {(int)TypeAdvancedSetting.PowerMeterSensor}, ""0"", ""{{}}""),
+					(""1CAEB31D-0514-41BF-A727-00383382C2E7"",""Presence Sensor"",  {(int)TypeAdvancedSetting.PresenceSensor}, ""0"", ""{{'CallbackUrl': []}}""),
+					(""5DBB7721-4F1A-4B11-A45E-28610E5D2AC5"",""Door Sensor"",  {(int)TypeAdvancedSetting.DoorSensor}, ""0"", ""{{}}""),
+					(""5A7DAF95-2C6E-4BF2-B0C5-67E0612E9CFF"",""Barcode Scanner"",  {(int)TypeAdvancedSetting.BarcodeScanner}, ""1"", ""{{'Port':null,'BaudRate':9600, 'CallbackUrl': ['http://localhost:52756/api/Callback/Barcode']}}""),
+					(""A2D3DB65-7A1B-414B-A97B-9EA0EAC7DEB0"",""Intrusion Control"",  {(int)TypeAdvancedSetting.Intrusion}, ""1"", ""{{'CallbackUrl': []}}""),
+					(""AEE7AF41-33C3-4BBB-98DA-E68CFAC1029C"",""Locks Status Control"",  {(int)TypeAdvancedSetting.LocksStatusControl}, ""1"", ""{{'EnabledLedAutoSequence':0, 'CallbackUrl': []}}""),
+					(""E3A3732F-B1AD-4ECA-A566-CC7E4EE5A88F"",""Master Stack Light"",  {(int)TypeAdvancedSetting.MasterStackLight}, ""1"", ""{{'Relay':3 }}""),
+					(""A376A92B-F444-415C-953A-7D4423E58198"",""Main Light"",  {(int)TypeAdvancedSetting.MainLight}, ""1"", ""{{'Relay':2 }}""),
+					(""747A60A1-B197-4CE6-8421-58D6D533F85C"",""Screen Advertising"",  {(int)TypeAdvancedSetting.ScreenAdvertisement}, ""0"", ""{{'TimeInterval': 0, 'VideoOrientation': '', 'Advertisement': '' }}"");
 				COMMIT;
 			";
 
@@ -370,7 +372,7 @@ namespace LuggageBox.BasicStructure.DataAccess
         public static readonly string InsertAdvertisingRecordInTable = $@"
 				BEGIN TRANSACTION;				
 					INSERT OR IGNORE INTO ""AdvancedSettings"" VALUES 
-					(""747A60A1-B197-4CE6-8421-58D6D533F85C"",""Screen Advertising"",  {(int)LuggageBox.BasicStructure.ModelsFirmaware.AdvancedSettings.AdvanceSettingsType.ScreenAdvertising}, ""0"", ""{{'TimeInterval': 0, 'VideoOrientation': '', 'Advertisement': '' }}"");
+					(""747A60A1-B197-4CE6-8421-58D6D533F85C"",""Screen Advertising"",  {(int)TypeAdvancedSetting.ScreenAdvertisement}, ""0"", ""{{'TimeInterval': 0, 'VideoOrientation': '', 'Advertisement': '' }}"");
 				COMMIT;
 			";
     }
