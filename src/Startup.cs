@@ -27,14 +27,19 @@ namespace LuggageBox.BasicStructure
             services.AddSingleton<BoxClientStatisticDataController>();
             services.AddSingleton<BoxesDataController>();
             services.AddSingleton<BoxInfoDetailsDataController>();
+            services.AddSingleton<ChangedParcelsDataController>();
             services.AddSingleton<ControllersDataController>();
             services.AddSingleton<IntrusionInfoDataController>();
+            services.AddSingleton<IssueReportsDataController>();
             services.AddSingleton<LocksDataController>();
             services.AddSingleton<LocksDataController>();
+            services.AddSingleton<ParcelDataController>();
+            services.AddSingleton<ParcelItemDataController>();
             services.AddSingleton<ReasonDataController>();
             services.AddSingleton<StackLightDataController>();
             services.AddSingleton<StacksDataController>();
             services.AddSingleton<SystemDataController>();
+            services.AddSingleton<VisitDataController>();
 
             return services;
         }

@@ -177,6 +177,7 @@ namespace LuggageBox.BasicStructure.DataAccess
 			// just emptied.
 			connection.Execute(DbStructure.InsertAdvancedSettingsInTable);
 			connection.Execute(DbStructure.InsertVersionInTable);
+			CheckTables(connection);
 
 			connection.Close();
 			connection.Dispose();
@@ -205,8 +206,8 @@ namespace LuggageBox.BasicStructure.DataAccess
 		}
 
 		/// <summary>
-		/// Reasons is the only table that an older database may lack. IF NOT EXISTS keeps this step
-		/// repeatable on every start.
+		/// The tables that an older database may lack; CheckDb runs this too. IF NOT EXISTS keeps
+		/// this step repeatable on every start.
 		/// </summary>
 		private static void CheckTables(IDbConnection connection)
 		{
@@ -218,6 +219,57 @@ namespace LuggageBox.BasicStructure.DataAccess
 					""Type""  INTEGER NOT NULL DEFAULT 0,
 					PRIMARY KEY(""Id"")
 					);                   
+					CREATE TABLE IF NOT EXISTS ""Parcels"" (
+						""Id""	TEXT NOT NULL UNIQUE,
+						""ParcelNumber""	TEXT,
+						""CustomerCode""	TEXT,
+						""StartDeliveryAt""	TEXT,
+						""EndDeliveryAt""	TEXT,
+						""CreatedAt""	TEXT,
+						""UpdatedAt""	TEXT,
+						""Status""	INTEGER NOT NULL DEFAULT 0,
+						PRIMARY KEY(""Id"")
+					);
+					CREATE TABLE IF NOT EXISTS ""ParcelItems"" (
+						""Id""	TEXT NOT NULL UNIQUE,
+						""ParcelId""	TEXT NOT NULL,
+						""StackId""	TEXT,
+						""BoxId""	TEXT,
+						""ParcelItemNumber""	TEXT,
+						""CourierCode""	TEXT,
+						""CancelCode""	TEXT,
+						""Descriptions""	TEXT,
+						""Status""	INTEGER NOT NULL DEFAULT 0,
+						PRIMARY KEY(""Id""),
+						FOREIGN KEY(""ParcelId"") REFERENCES ""Parcels""(""Id"")
+					);
+					CREATE TABLE IF NOT EXISTS ""ChangedParcels"" (
+						""Id""	TEXT NOT NULL UNIQUE,
+						""ParcelId""	TEXT NOT NULL,
+						""IsSync""	INTEGER NOT NULL DEFAULT 0,
+						""CreatedAt""	TEXT,
+						""UpdatedAt""	TEXT,
+						PRIMARY KEY(""Id""),
+						FOREIGN KEY(""ParcelId"") REFERENCES ""Parcels""(""Id"")
+					);
+					CREATE TABLE IF NOT EXISTS ""IssueReports"" (
+						""Id""	TEXT NOT NULL UNIQUE,
+						""ParcelTerminalId""	TEXT,
+						""Type""	INTEGER NOT NULL DEFAULT 0,
+						""LogLevel""	INTEGER NOT NULL DEFAULT 0,
+						""Description""	TEXT,
+						""IsSync""	INTEGER NOT NULL DEFAULT 0,
+						""CreatedAt""	TEXT,
+						PRIMARY KEY(""Id"")
+					);
+					CREATE TABLE IF NOT EXISTS ""Visits"" (
+						""Id""	INTEGER PRIMARY KEY AUTOINCREMENT,
+						""Page""	TEXT,
+						""Code""	TEXT,
+						""Description""	TEXT,
+						""CreateAt""	TEXT,
+						""User""	TEXT
+					);
 				COMMIT;
 			");
 		}

@@ -5,8 +5,7 @@ public class BoxesStackLightExt : BoxesStack
     public BoxesStackLightExt(){}
     
     /// <summary>
-    /// Copies the stack fields except Type, which stays 0; the Boxes list is shared with the
-    /// source, not copied.
+    /// Copies the stack fields; the Boxes list is shared with the source, not copied.
     /// </summary>
     public BoxesStackLightExt(BoxesStack boxesStack)
     {
@@ -14,6 +13,7 @@ public class BoxesStackLightExt : BoxesStack
         Number = boxesStack.Number;
         Options = boxesStack.Options;
         OrderBy = boxesStack.OrderBy;
+        Type = boxesStack.Type;
         Description = boxesStack.Description;
         Boxes = boxesStack.Boxes;
     }

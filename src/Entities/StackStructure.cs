@@ -5,7 +5,7 @@ public class StackStructure : BoxesStack
     public StackStructure(){}
     
     /// <summary>
-    /// Same copy as BoxesStackLightExt: Type is not copied and Boxes shares the source list.
+    /// Same copy as BoxesStackLightExt: Boxes shares the source list.
     /// </summary>
     public StackStructure(BoxesStack boxesStack)
     {
@@ -13,6 +13,7 @@ public class StackStructure : BoxesStack
         Number = boxesStack.Number;
         Options = boxesStack.Options;
         OrderBy = boxesStack.OrderBy;
+        Type = boxesStack.Type;
         Description = boxesStack.Description;
         Boxes = boxesStack.Boxes;
     }

@@ -81,12 +81,9 @@ namespace LuggageBox.BasicStructure.Services
             return isMarked;
         }
 
-        /// <summary>
-        /// Returns a null task rather than a task with an empty result, so awaiting it throws.
-        /// </summary>
         public Task<IEnumerable<BoxInfoDetails>> GetByActionNotSync(BoxInfoActions boxInfoActions)
         {
-            return null;
+            return _boxInfoDetailsDataController.GetByActionNotSync(new List<BoxInfoActions> { boxInfoActions });
         }
 
         public Task<IEnumerable<BoxInfoDetails>> GetByListActionsNotSync(List<BoxInfoActions> listBoxInfoActions)

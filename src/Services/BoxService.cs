@@ -34,6 +34,7 @@ namespace LuggageBox.BasicStructure.Services
             _boxesDataController = boxesDataController;
             _locksDataController = locksDataController;
             _controllersDataController = controllersDataController;
+            _lockService.OnControllerNotWorks += controllerId => _ = SetBoxesDisabledByControllerId(controllerId);
         }
 
         public async Task<bool> Create(Box box)
@@ -176,7 +177,7 @@ namespace LuggageBox.BasicStructure.Services
                     var locksStatuses = StatusListener.Instance.GetControllerLocksStatus(lockItem.Controller.PortName, Convert.ToByte(lockItem.Controller.SlaveId));
                     // HardwareId is one-based and the status list zero-based, so lock 1 reads
                     // index 0.
-                    if (locksStatuses != null && locksStatuses.Count() > 0 && lockItem.HardwareId-1 <= locksStatuses.Count())
+                    if (locksStatuses != null && locksStatuses.Count() > 0 && lockItem.HardwareId - 1 < locksStatuses.Count())
                     {
                         lockItem.IsLockOpen = locksStatuses[lockItem.HardwareId - 1];
                     }
@@ -207,7 +208,7 @@ namespace LuggageBox.BasicStructure.Services
                     // HardwareId is one-based and the status list zero-based, so lock 1 reads
                     // index 0.
                     var locksStatuses = StatusListener.Instance.GetControllerLocksStatus(lockItem.Controller.PortName, Convert.ToByte(lockItem.Controller.SlaveId));
-                    if (locksStatuses != null && locksStatuses.Count() > 0 && lockItem.HardwareId - 1 <= locksStatuses.Count())
+                    if (locksStatuses != null && locksStatuses.Count() > 0 && lockItem.HardwareId - 1 < locksStatuses.Count())
                     {
                         lockItem.IsLockOpen = locksStatuses[lockItem.HardwareId - 1];
                     }

@@ -3,6 +3,7 @@ using LuggageBox.BasicStructure.Helpers;
 using LuggageBox.BasicStructure.Interfaces;
 using LuggageBox.BasicStructure.Services;
 using Microsoft.Extensions.DependencyInjection;
+using Mint.Hardware.Locks.Enums;
 
 // Every test shares the one database file beside the binaries, so they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -21,7 +22,7 @@ public sealed class Terminal : IDisposable
 
     public Terminal(string simulatedControllers = "", bool validateDb = true)
     {
-        Environment.SetEnvironmentVariable("SIMULATED_LOCK_CONTROLLERS", simulatedControllers);
+        SetControllers(simulatedControllers);
         File.Delete(Path.Combine(AppContext.BaseDirectory, DatabaseFile));
 
         var services = new ServiceCollection().AddDataAccess();
@@ -44,6 +45,35 @@ public sealed class Terminal : IDisposable
     }
 
     public T Get<T>() where T : notnull => _provider.GetRequiredService<T>();
+
+    private static int _ports;
+
+    /// <summary>
+    /// A port name no other test uses, so the simulated locks a test opens stay its own.
+    /// </summary>
+    public static string NewPort() => $"/dev/ttySIM{Interlocked.Increment(ref _ports)}";
+
+    public static void SetControllers(string simulatedControllers) =>
+        Environment.SetEnvironmentVariable("SIMULATED_LOCK_CONTROLLERS", simulatedControllers);
+
+    /// <summary>
+    /// Builds the stacks, boxes and locks from a scan of the port, as the terminal's setup does.
+    /// </summary>
+    public Task<bool> ConfigureAsync(string port, bool enableCastConfig = false) =>
+        Get<ILockerConfiguratorService>().AutoConfigurationAndCreateBoxes(port, 115200, CommunicationTypeEnum.Modbus, enableCastConfig);
+
+    /// <summary>
+    /// Waits for work that a service starts without awaiting it.
+    /// </summary>
+    public static async Task<bool> Eventually(Func<Task<bool>> condition)
+    {
+        for (var i = 0; i < 100; i++)
+        {
+            if (await condition()) return true;
+            await Task.Delay(50);
+        }
+        return false;
+    }
 
     public void Dispose() => _provider.Dispose();
 }

@@ -43,14 +43,12 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
                 parameters.Add("@SoftwareVersion", model.SoftwareVersion, System.Data.DbType.String);
                 parameters.Add("@SerialNumber", model.SerialNumber.ToString(), System.Data.DbType.String);
                 parameters.Add("@IsWorking", model.IsWorking, System.Data.DbType.Boolean);
-                // The statement below names no @CommunicationProtocol column, so this value is not
-                // written by this insert.
                 parameters.Add("@CommunicationProtocol", model.CommunicationProtocol);
                 return _sqLiteRepository.ExecuteNonQueryBoolAsync(
                     """
 
-                                            INSERT INTO Controllers (Id, SlaveId, PortName, BoundRate, FirmwareVersion, SoftwareVersion, HardwareVersion, SerialNumber, IsWorking) 
-                                            VALUES (@Id, @SlaveId, @PortName, @BoundRate, @FirmwareVersion, @SoftwareVersion, @HardwareVersion, @SerialNumber, @IsWorking)
+                                            INSERT INTO Controllers (Id, SlaveId, PortName, BoundRate, FirmwareVersion, SoftwareVersion, HardwareVersion, SerialNumber, IsWorking, CommunicationProtocol) 
+                                            VALUES (@Id, @SlaveId, @PortName, @BoundRate, @FirmwareVersion, @SoftwareVersion, @HardwareVersion, @SerialNumber, @IsWorking, @CommunicationProtocol)
                                         
                     """, parameters);
             }

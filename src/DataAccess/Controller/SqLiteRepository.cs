@@ -56,10 +56,10 @@ public class SqLiteRepository : ISqLiteRepository
             // current working directory.
             if (string.IsNullOrWhiteSpace(Path.GetDirectoryName(DatabaseFile)))
             {
-                return new SQLiteConnection($@"Data Source=""{Path.Combine(AppContext.BaseDirectory, DatabaseFile)}""");
+                return new SQLiteConnection($@"Data Source=""{Path.Combine(AppContext.BaseDirectory, DatabaseFile)}"";Foreign Keys=False");
             }
 
-            return new SQLiteConnection($@"Data Source=""{DatabaseFile}""");
+            return new SQLiteConnection($@"Data Source=""{DatabaseFile}"";Foreign Keys=False");
         }
         catch (Exception ex)
         {
