@@ -101,7 +101,8 @@ namespace LuggageBox.BasicStructure.Services
                     Description = stack.Description,
                     Number = stack.Number,
                     Options = stack.Options,
-                    OrderBy = stack.OrderBy
+                    OrderBy = stack.OrderBy,
+                    Type = stack.Type
                 });
                 // At this point res is true if any removal or the stack upsert succeeded. From
                 // here on, each box and lock upsert is ANDed in, so a single failed insert turns

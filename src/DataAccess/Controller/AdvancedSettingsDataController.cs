@@ -176,7 +176,7 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
                         Type = @Type, 
                         Enabled = @Enabled,
                         Options = @Options
-                        Where Id = @Id
+                        Where Id = @Id COLLATE NOCASE
                     ", parameters);
             }
             catch (Exception ex)
@@ -197,7 +197,7 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
                 return _sqLiteRepository.ExecuteNonQueryBoolAsync(@"
                         UPDATE AdvancedSettings 
                         SET Enabled = @Enabled
-                        Where Id = @Id
+                        Where Id = @Id COLLATE NOCASE
                     ", parameters);
             }
             catch (Exception ex)
@@ -290,7 +290,7 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
                 parameters.Add("@Id", id.ToString());
 
                 return _sqLiteRepository.ExecuteNonQueryBoolAsync(@"
-                        DELETE FROM AdvancedSettings WHERE Id = @Id
+                        DELETE FROM AdvancedSettings WHERE Id = @Id COLLATE NOCASE
                     ", parameters);
             }
             catch (Exception ex)
