@@ -4,7 +4,6 @@ using LuggageBox.BasicStructure.Entities;
 using LuggageBox.BasicStructure.Entities.Enums;
 using LuggageBox.BasicStructure.Enums;
 using BoxInfoActions = LuggageBox.BasicStructure.Enums.BoxInfoActions;
-using LuggageBox.BasicStructure.Helpers;
 using LuggageBox.BasicStructure.Interfaces;
 
 namespace BasicStructure.Tests;
@@ -55,7 +54,7 @@ public class DatabaseTests
             command.ExecuteNonQuery();
         }
 
-        await DbStructureManagement.ValidateDb();
+        await terminal.Get<ISqLiteRepository>().ValidateDb();
 
         var controller = Assert.Single(await terminal.Get<IControllersService>().GetAll());
         Assert.True(controller.IsWorking);
