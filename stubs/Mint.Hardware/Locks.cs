@@ -27,10 +27,12 @@ namespace Mint.Hardware.Locks
 
         public bool ReadSlaveId() => SimulatedBus.Find(_port, SlaveId) != null;
 
+        private static bool Exists(bool[] locks, int hardwareId) => hardwareId >= 1 && hardwareId <= locks.Length;
+
         public bool OpenLock(int hardwareId)
         {
             var locks = Locks();
-            if (locks == null || hardwareId < 1 || hardwareId > locks.Length) return false;
+            if (locks == null || !Exists(locks, hardwareId)) return false;
             locks[hardwareId - 1] = true;
             return true;
         }
@@ -38,7 +40,7 @@ namespace Mint.Hardware.Locks
         public bool IsLockOpened(int hardwareId)
         {
             var locks = Locks();
-            return locks != null && hardwareId >= 1 && hardwareId <= locks.Length && locks[hardwareId - 1];
+            return locks != null && Exists(locks, hardwareId) && locks[hardwareId - 1];
         }
 
         public List<int>? GetClosedLocks() => LockIds(false);
@@ -54,7 +56,7 @@ namespace Mint.Hardware.Locks
         public void SetDesiredTemperature(int hardwareId, float temperature)
         {
             var locks = Locks() ?? throw new IOException($"Controller {SlaveId} on {_port} does not answer");
-            if (hardwareId < 1 || hardwareId > locks.Length) throw new ArgumentOutOfRangeException(nameof(hardwareId));
+            if (!Exists(locks, hardwareId)) throw new ArgumentOutOfRangeException(nameof(hardwareId));
         }
     }
 
@@ -77,8 +79,8 @@ namespace Mint.Hardware.Locks
         private readonly List<(string Port, int SlaveId)> _controllers = new();
 
         /// <summary>
-        /// Raised with the port, the slave id and the controller's locks when a listened controller
-        /// does not answer.
+        /// Raised with the port, the slave id and a reason when a listened controller does not
+        /// answer.
         /// </summary>
         public event Action<string, byte, object>? ReadErrorHandled;
 
@@ -136,21 +138,18 @@ namespace Mint.Hardware.Locks.FreshBox
     {
         public static FreshBoxTemperatureListener Instance { get; } = new();
 
-        private readonly List<(string Port, int SlaveId)> _controllers = new();
-
         public int DelaySeconds { get; set; }
 
+        // No temperatures are read on the simulated bus, so there is nothing to listen to, start
+        // or stop.
         public void AddControllerToListening(string? portName, int slaveId, DeviceType deviceType, IEnumerable<object> locks)
         {
-            lock (_controllers) _controllers.Add((portName ?? "", slaveId));
         }
 
         public void ClearListeningControllers()
         {
-            lock (_controllers) _controllers.Clear();
         }
 
-        // No temperatures are read on the simulated bus, so there is nothing to start or stop.
         public void StartListener()
         {
         }
