@@ -11,15 +11,15 @@ using System.Threading.Tasks;
 namespace LuggageBox.BasicStructure.DataAccess.Controller;
 
 /// <summary>
-/// Opens a fresh connection for every call and uses one reader/writer lock per instance, so reads
-/// run in parallel while each write runs alone; callers in other instances or processes are not
-/// covered by this lock.
+/// Opens a fresh connection for every call and uses one lock per instance, so each read or write
+/// runs alone; callers in other instances or processes are not covered by this lock. The lock is a
+/// semaphore because it is held across awaits, which may resume on another thread.
 /// </summary>
 public class SqLiteRepository : ISqLiteRepository
 {
     private const string DatabaseFile = "BasicStructure_DBSQLite.db";
 
-    private ReaderWriterLockSlim _readerWriterLock = new ReaderWriterLockSlim();
+    private SemaphoreSlim _repositoryLock = new SemaphoreSlim(1, 1);
 
     static Serilog.ILogger Logger => Serilog.Log.Logger.ForContext<SqLiteRepository>();
     /// <summary>
@@ -78,9 +78,8 @@ public class SqLiteRepository : ISqLiteRepository
     {
         try
         {
-            // The schema check runs under a read lock, so it can overlap other reads but never a
-            // write.
-            _readerWriterLock.EnterReadLock();
+            // The schema check runs under the same lock, so it never overlaps a read or a write.
+            _repositoryLock.Wait();
 
             using var connection = GetConnection(true);
             // The connection is never opened; only the side effects of GetConnection(true) matter.
@@ -88,7 +87,7 @@ public class SqLiteRepository : ISqLiteRepository
         }
         finally
         {
-            _readerWriterLock.ExitReadLock();
+            _repositoryLock.Release();
         }
     }
 
@@ -103,11 +102,9 @@ public class SqLiteRepository : ISqLiteRepository
     {
         try
         {
-            _readerWriterLock.EnterReadLock();
+            await _repositoryLock.WaitAsync();
 
             using var connection = GetConnection();
-            // The read lock is held across awaits, so the method can resume on another thread;
-            // ReaderWriterLockSlim expects the exit on the thread that entered.
             await connection.OpenAsync();
 
             TModel? row = await connection.QueryFirstOrDefaultAsync<TModel?>(query, parameters);
@@ -115,7 +112,7 @@ public class SqLiteRepository : ISqLiteRepository
         }
         finally
         {
-            _readerWriterLock.ExitReadLock();
+            _repositoryLock.Release();
         }
     }
 
@@ -130,7 +127,7 @@ public class SqLiteRepository : ISqLiteRepository
     {
         try
         {
-            _readerWriterLock.EnterReadLock();
+            await _repositoryLock.WaitAsync();
 
             using var connection = GetConnection();
             await connection.OpenAsync();
@@ -140,7 +137,7 @@ public class SqLiteRepository : ISqLiteRepository
         }
         finally
         {
-            _readerWriterLock.ExitReadLock();
+            _repositoryLock.Release();
         }
     }
 
@@ -154,7 +151,7 @@ public class SqLiteRepository : ISqLiteRepository
     {
         try
         {
-            _readerWriterLock.EnterWriteLock();
+            await _repositoryLock.WaitAsync();
 
             using var connection = GetConnection();
             await connection.OpenAsync();
@@ -166,7 +163,7 @@ public class SqLiteRepository : ISqLiteRepository
         }
         finally
         {
-            _readerWriterLock.ExitWriteLock();
+            _repositoryLock.Release();
         }
     }
 
@@ -180,7 +177,7 @@ public class SqLiteRepository : ISqLiteRepository
     {
         try
         {
-            _readerWriterLock.EnterWriteLock();
+            await _repositoryLock.WaitAsync();
 
             using var connection = GetConnection();
             await connection.OpenAsync();
@@ -192,7 +189,7 @@ public class SqLiteRepository : ISqLiteRepository
         }
         finally
         {
-            _readerWriterLock.ExitWriteLock();
+            _repositoryLock.Release();
         }
     }
 }
