@@ -22,7 +22,7 @@ namespace LuggageBox.BasicStructure.Interfaces
         /// <returns></returns>
         Task<IEnumerable<IssueReportModel>> GetAllNotSync();
         /// <summary>
-        /// Проставить признак синхронизации для всех имеющихся проблемных обращений
+        /// Проставить признак синхронизации для всех проблемных обращений, полученных последним GetAllNotSync
         /// </summary>
         /// <returns></returns>
         Task<bool> SetSyncForAll();

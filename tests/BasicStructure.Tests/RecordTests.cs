@@ -1,3 +1,4 @@
+using System.Globalization;
 using LuggageBox.BasicStructure.Entities;
 using LuggageBox.BasicStructure.Entities.Enums;
 using LuggageBox.BasicStructure.Enums;
@@ -151,14 +152,19 @@ public class HistoryTests
     {
         using var terminal = new Terminal();
         var reports = terminal.Get<IIssueReportsService>();
+        var createdAt = new DateTime(2026, 1, 13, 10, 30, 0);
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
-        Assert.True(await reports.Create(new IssueReportModel { Id = Guid.NewGuid(), Type = IssueReportTypeEnum.Lock, LogLevel = IssueLogLevelEnum.Error, Description = "jammed", CreatedAt = DateTime.Now }));
+        Assert.True(await reports.Create(new IssueReportModel { Id = Guid.NewGuid(), Type = IssueReportTypeEnum.Lock, LogLevel = IssueLogLevelEnum.Error, Description = "jammed", CreatedAt = createdAt }));
         Assert.False(await reports.Create(null!));
+        CultureInfo.CurrentCulture = new CultureInfo("en-US");
         var report = Assert.Single(await reports.GetAllNotSync());
-        Assert.Equal((IssueReportTypeEnum.Lock, IssueLogLevelEnum.Error, "jammed"), (report.Type, report.LogLevel, report.Description));
+        Assert.Equal((IssueReportTypeEnum.Lock, IssueLogLevelEnum.Error, "jammed", createdAt), (report.Type, report.LogLevel, report.Description, report.CreatedAt));
+        var later = new IssueReportModel { Id = Guid.NewGuid(), Description = "after the read", CreatedAt = DateTime.Now };
+        Assert.True(await reports.Create(later));
 
         Assert.True(await reports.SetSyncForAll());
-        Assert.Empty(await reports.GetAllNotSync());
+        Assert.Equal(later.Id, Assert.Single(await reports.GetAllNotSync()).Id);
     }
 
     [Fact]

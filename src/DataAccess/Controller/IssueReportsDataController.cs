@@ -19,6 +19,9 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
 
         private static Serilog.ILogger Logger => Serilog.Log.Logger.ForContext<IssueReportsDataController>();
 
+        // The ids that GetAllNotSync returned last; SetSyncForAll marks only these.
+        private IEnumerable<string> _notSyncIds = new List<string>();
+
         ///<inheritdoc cref="IssueReportsDataController"/>
         public IssueReportsDataController(ISqLiteRepository sqLiteRepository)
         {
@@ -45,9 +48,8 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
                 sqlParams.Add(nameof(issueReport.LogLevel), issueReport.LogLevel);
                 sqlParams.Add(nameof(issueReport.Description), issueReport.Description);
                 sqlParams.Add(nameof(issueReport.IsSync), issueReport.IsSync);
-                // The date is formatted with the current culture, so the stored text depends on
-                // the terminal's locale settings.
-                sqlParams.Add(nameof(issueReport.CreatedAt), issueReport.CreatedAt.ToString());
+                // The date is passed as is, so the provider stores it as culture-independent text.
+                sqlParams.Add(nameof(issueReport.CreatedAt), issueReport.CreatedAt);
 
                 // Parameter names come from nameof and must match the @ names in this statement.
                 const string sqlCommandText = @"
@@ -71,7 +73,7 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
         /// Получить все проблемные обращения, которые не были синхронизированы с сервером
         /// </summary>
         /// <returns></returns>
-        public Task<IEnumerable<IssueReportModel>> GetAllNotSync()
+        public async Task<IEnumerable<IssueReportModel>> GetAllNotSync()
         {
             try
             {
@@ -91,7 +93,9 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
 
                 // Columns map to IssueReportModel by name, so aliases must keep the property
                 // names.
-                return _sqLiteRepository.GetManyAsync<IssueReportModel>(sqlCommandText, null);
+                var issueReports = await _sqLiteRepository.GetManyAsync<IssueReportModel>(sqlCommandText, null);
+                _notSyncIds = issueReports.Select(issueReport => issueReport.Id.ToString()).ToList();
+                return issueReports;
             }
             catch (System.Exception e)
             {
@@ -103,23 +107,23 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
             }
         }
         /// <summary>
-        /// Проставить признак синхронизации для всех имеющихся проблемных обращений
+        /// Проставить признак синхронизации для всех проблемных обращений, полученных последним GetAllNotSync
         /// </summary>
         /// <returns></returns>
         public Task<bool> SetSyncForAll()
         {
             try
             {
-                // Updates every unsynced row at once, not only those last read, so reports
-                // inserted between reading and this update are marked as sent too.
+                // Updates only the rows last read, so reports inserted between reading and this
+                // update stay unsynced for the next read.
                 const string sqlCommandText = @"
                         UPDATE [IssueReports] SET
                         [IsSync] = 1
-                        WHERE [IsSync] = 0
+                        WHERE [IsSync] = 0 AND [Id] IN @Ids
                     ";
 
                 // The filter keeps rows already marked from being rewritten.
-                return _sqLiteRepository.ExecuteNonQueryBoolAsync(sqlCommandText, null);
+                return _sqLiteRepository.ExecuteNonQueryBoolAsync(sqlCommandText, new { Ids = _notSyncIds });
             }
             catch (System.Exception e)
             {

@@ -36,9 +36,8 @@ public class VisitDataController
             parameters.Add("@Page", model.Page.ToString());
             parameters.Add("@Code", model.Code);
             parameters.Add("@Description", model.Description);
-            // Stored with the current culture's default format, so text depends on machine locale
-            // and may not sort or parse back consistently.
-            parameters.Add("@CreateAt", model.CreateAt.ToString());
+            // Passed as is, so the provider stores it as culture-independent text.
+            parameters.Add("@CreateAt", model.CreateAt);
             parameters.Add("@User", model.User);
             
             var sql = $@"
