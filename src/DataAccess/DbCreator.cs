@@ -32,14 +32,13 @@ namespace LuggageBox.BasicStructure.DataAccess
 				Logger.Here().Information("existDBOnInit");
 			}
 
-			IDbConnection connection;
 			// A bare file name has no directory part and is resolved against the application
 			// folder, so the database does not depend on the current working directory; any path
-			// with a directory is passed through unchanged.
-			if(string.IsNullOrWhiteSpace(Path.GetDirectoryName(dataBaseFile)))
-				connection = new SQLiteConnection("Data Source=\"" + Path.Combine(AppContext.BaseDirectory, dataBaseFile) + "\"");
-			else
-				connection = new SQLiteConnection("Data Source=\"" + dataBaseFile + "\"");
+			// with a directory is passed through unchanged. The using releases the file when a
+			// statement below throws.
+			using IDbConnection connection = string.IsNullOrWhiteSpace(Path.GetDirectoryName(dataBaseFile))
+				? new SQLiteConnection("Data Source=\"" + Path.Combine(AppContext.BaseDirectory, dataBaseFile) + "\"")
+				: new SQLiteConnection("Data Source=\"" + dataBaseFile + "\"");
 			connection.Open();
 
 			Logger.Here().Information("Create Schema Database Start");
@@ -190,11 +189,9 @@ namespace LuggageBox.BasicStructure.DataAccess
 		/// </summary>
 		public static void CheckComplianceDb(string dataBaseFile)
 		{
-			IDbConnection connection;
-			if(string.IsNullOrWhiteSpace(Path.GetDirectoryName(dataBaseFile)))
-				connection = new SQLiteConnection("Data Source=\"" + Path.Combine(AppContext.BaseDirectory, dataBaseFile) + "\"");
-			else
-				connection = new SQLiteConnection("Data Source=\"" + dataBaseFile + "\"");
+			using IDbConnection connection = string.IsNullOrWhiteSpace(Path.GetDirectoryName(dataBaseFile))
+				? new SQLiteConnection("Data Source=\"" + Path.Combine(AppContext.BaseDirectory, dataBaseFile) + "\"")
+				: new SQLiteConnection("Data Source=\"" + dataBaseFile + "\"");
 			connection.Open();
 
 			CheckTables(connection);

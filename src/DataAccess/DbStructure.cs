@@ -255,7 +255,7 @@ namespace LuggageBox.BasicStructure.DataAccess
                 	""EndRange"" INTEGER NOT NULL DEFAULT 0,
                 	""Enabled"" INTEGER NOT NULL DEFAULT 1,
                 	PRIMARY KEY(""Id""),
-					FOREIGN KEY(""StackId"") REFERENCES ""Stacks""(""Id""),
+					FOREIGN KEY(""StackId"") REFERENCES ""Stacks""(""Id"")
                 );  
 			COMMIT;
 			";

@@ -402,8 +402,8 @@ public class BoxesDataController
             var sqlQuery = @"
                         SELECT B.* 
                         FROM Boxes as B
-                        INNER JOIN Locks as L on L.BoxId = B.Id AND L.Id = @LockId
-                        LIMIT 1 COLLATE NOCASE
+                        INNER JOIN Locks as L on L.BoxId = B.Id AND L.Id = @LockId COLLATE NOCASE
+                        LIMIT 1
                     ";
 
             var dynamicParameters = new DynamicParameters();

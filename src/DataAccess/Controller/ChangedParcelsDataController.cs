@@ -115,15 +115,15 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
 
         /// <summary>
         /// The WHERE on cp.IsSync makes this left join act as an inner join: parcels without a
-        /// change row are excluded because their IsSync is null. Several unsynced rows for one
-        /// parcel repeat that parcel.
+        /// change row are excluded because their IsSync is null. DISTINCT returns a parcel with
+        /// several unsynced rows once.
         /// </summary>
         public Task<IEnumerable<Parcel>> GetAllParcelsAsync()
         {
             try
             {
                 return _sqLiteRepository.GetManyAsync<Parcel>(@"
-                    SELECT p.* 
+                    SELECT DISTINCT p.* 
                     FROM Parcels p
                     LEFT JOIN ChangedParcels cp ON p.Id=cp.ParcelId 
                     WHERE cp.IsSync=0

@@ -267,7 +267,7 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
 				return _sqLiteRepository.ExecuteNonQueryBoolAsync(@"
                         UPDATE Locks 
                         SET BoxId = NULL 
-                        WHERE BoxId IN (SELECT b.Id FROM Boxes b WHERE b.StackId = @StackId) COLLATE NOCASE
+                        WHERE BoxId COLLATE NOCASE IN (SELECT b.Id FROM Boxes b WHERE b.StackId = @StackId COLLATE NOCASE)
                     ", parameters);
 			}
 			catch (Exception ex)

@@ -20,8 +20,8 @@ public class GuidNullTypeHandler : SqlMapper.TypeHandler<Guid?>
 
     public override void SetValue(IDbDataParameter parameter, Guid? value)
     {
-        // Writes an upper-case Guid, or an empty string instead of NULL. A NOT NULL column will
-        // therefore still accept a missing value.
-        parameter.Value = value.HasValue ? value.ToString().ToUpper() : "";
+        // Writes a lower-case Guid, as GuidTypeHandler does, or an empty string instead of NULL. A
+        // NOT NULL column will therefore still accept a missing value.
+        parameter.Value = value.HasValue ? value.ToString() : "";
     }
 }

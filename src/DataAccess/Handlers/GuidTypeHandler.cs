@@ -7,8 +7,8 @@ namespace LuggageBox.BasicStructure.DataAccess.Handlers;
 internal class GuidTypeHandler : SqlMapper.TypeHandler<Guid>
 {
     /// <summary>
-    /// Writes lower-case text, while GuidNullTypeHandler writes upper case. The same Guid can
-    /// therefore be stored as two different strings, and SQLite text comparison is case-sensitive.
+    /// Writes lower-case text, as GuidNullTypeHandler does, so the same Guid is stored as one
+    /// string; SQLite text comparison is case-sensitive.
     /// </summary>
     public override void SetValue(IDbDataParameter parameter, Guid value)
     {
