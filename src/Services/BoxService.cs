@@ -95,6 +95,8 @@ namespace LuggageBox.BasicStructure.Services
             }
 
             var res = await _boxesDataController.UpdateAsync(box);
+            // A compartment that was not written keeps its lock links.
+            if (!res) return false;
 
             // Existing lock links for this compartment are cleared first, so the list in box.Locks
             // replaces them rather than adding to them.

@@ -300,6 +300,8 @@ namespace LuggageBox.BasicStructure.Services
             catch (Exception ex)
             {
                 Logger.Here().Error(ex, ex.Message);
+                // The listener was stopped above; it runs again with the controllers added so far.
+                StatusListener.Instance.StartListener();
                 return false;
             }
         }

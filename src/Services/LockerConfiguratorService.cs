@@ -71,6 +71,8 @@ public class LockerConfiguratorService : ILockerConfiguratorService
         catch (Exception ex)
         {
             Logger.Here().Error(ex, ex.Message);
+            // The listeners were stopped above; they run again as after a success.
+            await _lockService.LockStatusListenerStart();
             return null;
         }
     }
@@ -87,19 +89,22 @@ public class LockerConfiguratorService : ILockerConfiguratorService
             // Unlike the rebuild methods, nothing is deleted here: existing controllers and locks
             // are kept and only missing ones are added.
             var devices = DeviceHelper.SearchDevices(portName, 115200, 240, communicationProtocol);
+            var res = false;
             foreach (var device in devices)
             {
-                await Process(portName, baudRate, communicationProtocol, device);
+                // True if at least one controller was stored with its locks.
+                res |= await Process(portName, baudRate, communicationProtocol, device);
                 // Short pause between controllers on the same port before talking to the next one.
                 await Task.Delay(50);
             }
                
-            _lockService.LockStatusListenerStart();
-            return true;
+            await _lockService.LockStatusListenerStart();
+            return res;
         }
         catch (Exception ex)
         {
             Logger.Here().Error(ex, ex.Message);
+            await _lockService.LockStatusListenerStart();
             return false;
         }
     }
@@ -114,6 +119,14 @@ public class LockerConfiguratorService : ILockerConfiguratorService
             FreshBoxTemperatureListener.Instance.StopListener();
             FreshBoxTemperatureListener.Instance.ClearListeningControllers();
             
+            // The device is searched first, so nothing is wiped when it does not answer.
+            var deviceInfo = DeviceHelper.SearchDeviceBySlaveId(portName, baudRate, slaveId, communicationProtocol);
+            if (deviceInfo == null)
+            {
+                await _lockService.LockStatusListenerStart();
+                return false;
+            }
+
             await _boxesDataController.RemoveAll();
             await _stackLightDataController.RemoveAll();
             await _stacksDataController.RemoveAll();
@@ -123,15 +136,15 @@ public class LockerConfiguratorService : ILockerConfiguratorService
             // at other addresses are dropped from the store.
             await _controllersDataController.RemoveAll();
             
-            var deviceInfo = DeviceHelper.SearchDeviceBySlaveId(portName, baudRate, slaveId, communicationProtocol);
-            await Process(portName, baudRate, communicationProtocol, deviceInfo);
+            var res = await Process(portName, baudRate, communicationProtocol, deviceInfo);
 
-            _lockService.LockStatusListenerStart();
-            return true;
+            await _lockService.LockStatusListenerStart();
+            return res;
         }
         catch (Exception ex)
         {
             Logger.Here().Error(ex, ex.Message);
+            await _lockService.LockStatusListenerStart();
             return false;
         }
     }
@@ -145,15 +158,16 @@ public class LockerConfiguratorService : ILockerConfiguratorService
             FreshBoxTemperatureListener.Instance.StopListener();
             FreshBoxTemperatureListener.Instance.ClearListeningControllers();
             
-            // Here slaveId is passed as the scan start, and the result is filtered to that exact
-            // address; null when nothing answers.
-            var devices = DeviceHelper.SearchDevices(portName, slaveId, 240, communicationProtocol);
-            _lockService.LockStatusListenerStart();
+            // The scan runs at baudRate, and the result is filtered to that exact address; null
+            // when nothing answers.
+            var devices = DeviceHelper.SearchDevices(portName, baudRate, 240, communicationProtocol);
+            await _lockService.LockStatusListenerStart();
             return !devices.Any() ? null : devices.FirstOrDefault(item => item.SlaveId == (byte)slaveId);
         }
         catch (Exception ex)
         {
             Logger.Here().Error(ex, ex.Message);
+            await _lockService.LockStatusListenerStart();
             return null;
         }
     }
@@ -167,13 +181,14 @@ public class LockerConfiguratorService : ILockerConfiguratorService
             FreshBoxTemperatureListener.Instance.ClearListeningControllers();
             
             var devices = DeviceHelper.SearchDevices(portName, 115200, 240, communicationType);
-            _lockService.LockStatusListenerStart();
+            await _lockService.LockStatusListenerStart();
             // An empty scan is returned as null rather than an empty sequence.
             return !devices.Any() ? null : devices;
         }
         catch (Exception ex)
         {
             Logger.Here().Error(ex, ex.Message);
+            await _lockService.LockStatusListenerStart();
             return null;
         }
     }
@@ -219,6 +234,7 @@ public class LockerConfiguratorService : ILockerConfiguratorService
         catch (Exception ex)
         {
             Logger.Here().Error(ex, ex.Message);
+            await _lockService.LockStatusListenerStart();
             return false;
         }
     }
@@ -276,7 +292,7 @@ public class LockerConfiguratorService : ILockerConfiguratorService
             // registered.
             var locks = hardware.GetClosedLocks();
             
-            Logger.Here().Information("LockerConfiguratorService Process: SlaveId: {0}  Locks Count: {1}", hardware.SlaveId, locks.Count);
+            Logger.Here().Information("LockerConfiguratorService Process: SlaveId: {0}  Locks Count: {1}", hardware.SlaveId, locks?.Count);
             if (locks == null) return false;
             // The lock lookup is by hardware id plus slave id, which keeps the same hardware id on
             // different controllers distinct.
@@ -401,7 +417,7 @@ public class LockerConfiguratorService : ILockerConfiguratorService
                     {
                         Id = Guid.NewGuid(),
                         StackId = stack.Id,
-                        Number = _realBoxNumber,
+                        Number = boxNumber == 2 ? 0 : _realBoxNumber,
                         Size = sizesForStack[boxNumber - 1].Item1,
                         Width = sizesForStack[boxNumber - 1].Item2,
                         Disable = false,
@@ -417,9 +433,8 @@ public class LockerConfiguratorService : ILockerConfiguratorService
                         continue;
                     }
 
-                    // The master box does not consume a box number, so the next box reuses it.
-                    // Example: boxes 1,3,4,5,6 get numbers N..N+4 and box 2 carries the same
-                    // number as box 3.
+                    // The master box takes number 0 and does not consume a box number. Example:
+                    // boxes 1,3,4,5,6 get numbers N..N+4 and box 2 carries 0.
                     if (boxNumber != 2) _realBoxNumber++;
                     if (boxNumber == 2) continue;
                     var lockModel = new Entities.Lock
@@ -576,6 +591,7 @@ public class LockerConfiguratorService : ILockerConfiguratorService
         catch (Exception ex)
         {
             Logger.Here().Error(ex, ex.Message);
+            await _lockService.LockStatusListenerStart();
             return false;
         }
     }

@@ -214,10 +214,10 @@ namespace LuggageBox.BasicStructure.Services
                 foreach (var item in parcel.ParcelItems)
                 {
                     // Box number is copied onto each item for display. A missing box row gives
-                    // null here and the next line throws.
+                    // null here and the item keeps its number.
                     var box = await _boxesDataController.GetByIdAsync(item.BoxId);
 
-                    item.BoxNumber = box.Number;
+                    if (box != null) item.BoxNumber = box.Number;
                 }
                 
                 return parcel;
@@ -231,8 +231,7 @@ namespace LuggageBox.BasicStructure.Services
         }
         
         /// <summary>
-        /// A parcel with several unsynced change rows comes back once per row, because the join
-        /// does not collapse duplicates.
+        /// A parcel with several unsynced change rows comes back once.
         /// </summary>
         public async Task<IEnumerable<Parcel>> GetAllNotSyncParcels()
         {

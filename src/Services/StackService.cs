@@ -146,11 +146,11 @@ namespace LuggageBox.BasicStructure.Services
                     }
                 }
 
-                // When no light config is given, a fresh default light row is upserted under a new
-                // Id.
+                // When no light config is given and the stack has none yet, a fresh default light
+                // row is upserted under a new Id.
                 if (stack.StackLight != null)
                     await _stackLightDataController.InsertOrUpdateAsync(stack.StackLight);
-                else
+                else if (await _stackLightDataController.GetByStackIdAsync(stack.Id) == null)
                 {
                     await _stackLightDataController.InsertOrUpdateAsync(new StackLightModel()
                     {
@@ -630,7 +630,7 @@ namespace LuggageBox.BasicStructure.Services
                                 Id = Guid.NewGuid(),
                                 Deviation = null,
                                 Disable = false,
-                                Number = realBoxNumber,
+                                Number = boxNumber == masterBoxNumber ? 0 : realBoxNumber,
                                 Size = newRandomSizesForStack[boxNumber - 1],
                                 Width = 4, // fake width
                                 Status = BoxStatus.Free,
@@ -644,8 +644,8 @@ namespace LuggageBox.BasicStructure.Services
                             };
 
                             await _boxesDataController.InsertOrUpdateAsync(box);
-                            // The master box takes the current realBoxNumber but does not advance
-                            // it. The next box therefore gets the same Number as the master.
+                            // The master box takes Number 0, as in the fixed layout, and does not
+                            // advance realBoxNumber.
                             if(boxNumber != masterBoxNumber)
                                 realBoxNumber++;
 
@@ -791,7 +791,7 @@ namespace LuggageBox.BasicStructure.Services
                                     Id = Guid.NewGuid(),
                                     Deviation = null,
                                     Disable = false,
-                                    Number = realBoxNumber,
+                                    Number = boxNumber == masterBoxNumber ? 0 : realBoxNumber,
                                     Size = newRandomSizesForStack[boxNumber - 1][j - 1].height,
                                     Width = newRandomSizesForStack[boxNumber - 1][j - 1].width,
                                     Status = BoxStatus.Free,
@@ -805,8 +805,8 @@ namespace LuggageBox.BasicStructure.Services
                                 };
 
                                 await _boxesDataController.InsertOrUpdateAsync(box);
-                                // Every cell in the master row counts as master and none of them
-                                // advances realBoxNumber. Since FillMatrix gives that row one
+                                // Every cell in the master row counts as master, takes Number 0 and
+                                // does not advance realBoxNumber. Since FillMatrix gives that row one
                                 // cell, only one box is affected.
                                 if(boxNumber != masterBoxNumber)
                                     realBoxNumber++;

@@ -26,6 +26,8 @@ public class BoxTests
         var updated = await boxes.GetById(box.Id);
         Assert.Equal(3, updated.Size);
         Assert.Equal(3, Assert.Single(updated.Locks!).HardwareId);
+        Assert.False(await boxes.Update(new Box { Id = Guid.NewGuid(), StackId = box.StackId, Locks = box.Locks }));
+        Assert.Equal(3, Assert.Single((await boxes.GetById(box.Id)).Locks!).HardwareId);
 
         Assert.True(await boxes.Delete(box.Id));
         Assert.Null(await boxes.GetById(box.Id));

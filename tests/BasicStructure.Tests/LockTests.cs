@@ -1,4 +1,5 @@
 using LuggageBox.BasicStructure.Interfaces;
+using Mint.Hardware.Locks;
 using Mint.Hardware.Locks.Enums;
 
 namespace BasicStructure.Tests;
@@ -109,7 +110,11 @@ public class LockTests
         var controller = Assert.Single(await terminal.Get<IControllersService>().GetAll());
         Assert.Equal((5, 2, 9600), (controller.SlaveId, controller.CommunicationProtocol, controller.BoundRate));
         Assert.Equal(3, (await locks.GetLockList()).Count());
+        Assert.False(await configurator.ConfigurationBySlaveId(port, 9600, 7, CommunicationTypeEnum.Modbus));
+        Assert.Equal(3, (await locks.GetLockList()).Count());
 
+        Assert.False(await configurator.ChangeConfigurationPort(null!));
+        Assert.NotNull(StatusListener.Instance.GetControllerLocksStatus(port, 5));
         Assert.True(await configurator.ChangeConfigurationPort("/dev/ttyUSB9"));
         Assert.Equal("/dev/ttyUSB9", (await terminal.Get<IControllersService>().GetById(controller.Id)).PortName);
     }
@@ -143,7 +148,7 @@ public class LockTests
         Assert.True(five[1].IsMaster);
         Assert.Empty(five[1].Locks!);
         Assert.Equal(new[] { 1, 2, 3, 4, 5 }, five.Where(b => !b.IsMaster).Select(b => b.Locks!.Single().HardwareId));
-        Assert.Equal(new[] { 1, 2, 2, 3, 4, 5 }, five.Select(b => b.Number));
+        Assert.Equal(new[] { 1, 0, 2, 3, 4, 5 }, five.Select(b => b.Number));
         var eleven = stacks[1].Boxes!.OrderBy(b => b.Number).ToList();
         Assert.Equal(new[] { 1, 4, 7, 2, 5, 8, 3, 6, 9 }, eleven.Take(9).Select(b => b.Locks!.Single().HardwareId));
         Assert.Equal(new[] { 10, 11 }, eleven[9].Locks!.Select(l => l.HardwareId).Order());

@@ -1,3 +1,4 @@
+using LuggageBox.BasicStructure.DataAccess.Controller;
 using LuggageBox.BasicStructure.Entities;
 using LuggageBox.BasicStructure.Entities.Enums;
 using LuggageBox.BasicStructure.Interfaces;
@@ -69,12 +70,14 @@ public class StackTests
         var kept = stack.Boxes![0];
         stack.Boxes = new List<Box> { kept };
         stack.Description = "one box";
+        stack.StackLight = null;
 
         Assert.True(await stacks.Update(stack));
 
         var read = await stacks.GetById(stack.Id);
         Assert.Equal(("one box", StackType.Default), (read!.Description, read.Type));
         Assert.Equal(kept.Locks!.Single().Id, Assert.Single(Assert.Single(read.Boxes!).Locks!).Id);
+        Assert.Equal(1, await terminal.Get<ISqLiteRepository>().GetOneAsync<long>("SELECT COUNT(*) FROM StacksLight"));
     }
 
     [Fact]
@@ -110,10 +113,13 @@ public class StackTests
         var byHeight = (await stacks.GetAll()).OrderBy(s => s.Number).ToList();
         Assert.All(byHeight, s => Assert.Equal(12, s.Boxes!.Sum(b => b.Size)));
         Assert.Equal(2, (await stacks.GetMasterStack())!.Number);
+        Assert.Equal(0, byHeight.SelectMany(s => s.Boxes!).Single(b => b.IsMaster).Number);
+        Assert.Equal(byHeight.Sum(s => s.Boxes!.Count), byHeight.SelectMany(s => s.Boxes!).Select(b => b.Number).Distinct().Count());
 
-        Assert.True(await stacks.CreateFakeStructure(2, new List<int> { 2 }, new List<int> { 1, 2 }, 8, 4));
+        Assert.True(await stacks.CreateFakeStructure(2, new List<int> { 2 }, new List<int> { 1, 2 }, 10, 4));
         var byWidth = (await stacks.GetAll()).SelectMany(s => s.Boxes!).GroupBy(b => (b.StackId, b.OrderBy)).ToList();
-        Assert.Equal(6, byWidth.Count);
+        Assert.Equal(8, byWidth.Count);
         Assert.All(byWidth, row => Assert.Equal(4, row.Sum(b => b.Width)));
+        Assert.Equal(byWidth.Sum(row => row.Count()), byWidth.SelectMany(row => row).Select(b => b.Number).Distinct().Count());
     }
 }
