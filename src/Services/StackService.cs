@@ -91,11 +91,9 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = false;
-                res = await _locksDataController.RemoveAllFromStack(stack.Id);
+                var res = await _locksDataController.RemoveAllFromStack(stack.Id);
                 res |= await _boxesDataController.RemoveByStackId(stack.Id);
-                var c = res;
-                var l = await _stacksDataController.InsertOrUpdateAsync(new StackBase()
+                res |= await _stacksDataController.InsertOrUpdateAsync(new StackBase()
                 {
                     Id = stack.Id,
                     Description = stack.Description,
@@ -107,13 +105,11 @@ namespace LuggageBox.BasicStructure.Services
                 // At this point res is true if any removal or the stack upsert succeeded. From
                 // here on, each box and lock upsert is ANDed in, so a single failed insert turns
                 // the result false.
-                res = c | l;
                 // Each box keeps its own StackId from the input. Boxes that point at another stack
                 // are written there, even though that stack's old boxes were not removed.
                 foreach (var box in stack.Boxes)
                 {
-                    var x = res;
-                    var @as = await _boxesDataController.InsertOrUpdateAsync(new Box()
+                    res &= await _boxesDataController.InsertOrUpdateAsync(new Box()
                     {
                         Id = box.Id,
                         Deviation = box.Deviation,
@@ -130,11 +126,9 @@ namespace LuggageBox.BasicStructure.Services
                         StackId = box.StackId,
                         OpenTime = box.OpenTime
                     });
-                    res = x & @as;
                     foreach (var itemLock in box.Locks)
                     {
-                        var @do = res;
-                        var id = await _locksDataController.InsertOrUpdateAsync(new Lock()
+                        res &= await _locksDataController.InsertOrUpdateAsync(new Lock()
                         {
                             Id = itemLock.Id,
                             Disable = itemLock.Disable,
@@ -142,7 +136,6 @@ namespace LuggageBox.BasicStructure.Services
                             ControllerId = itemLock.ControllerId,
                             HardwareId = itemLock.HardwareId
                         });
-                        res = @do & id;
                     }
                 }
 
