@@ -303,8 +303,7 @@ namespace LuggageBox.BasicStructure.DataAccess
         {
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var fileVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(assembly.Location);
-            var version = fileVersion.FileVersion;
-            return version;
+            return fileVersion.FileVersion;
         }
 
         /// <summary>

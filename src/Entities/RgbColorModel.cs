@@ -53,11 +53,7 @@ namespace LuggageBox.BasicStructure.Entities
         /// </summary>
         public static RgbColorModel FromHex(string hex)
         {
-            var c = ColorTranslator.FromHtml(hex);
-
-            var colorModel = new RgbColorModel (c);
-
-            return colorModel;
+            return new RgbColorModel(ColorTranslator.FromHtml(hex));
         }
     }
 }

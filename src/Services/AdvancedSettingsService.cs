@@ -32,8 +32,7 @@ namespace LuggageBox.BasicStructure.Services
             // are not logged here.
             if (model == null) return false;
 
-            var res = await _advancedSettingsDataController.CreateAsync(model);
-            return res;
+            return await _advancedSettingsDataController.CreateAsync(model);
         }
 
         public async Task<AdvancedSettings> GetById(Guid id)
@@ -43,9 +42,7 @@ namespace LuggageBox.BasicStructure.Services
                 // An empty id returns null without a lookup, so callers cannot tell it apart from
                 // a missing row.
                 if (id == Guid.Empty) return null;
-                var settings = await _advancedSettingsDataController.GetByIdAsync(id);
-
-                return settings;
+                return await _advancedSettingsDataController.GetByIdAsync(id);
             }
             catch (Exception ex)
             {
@@ -58,9 +55,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var settings = await _advancedSettingsDataController.GetByTypeAsync(type);
-
-                return settings;
+                return await _advancedSettingsDataController.GetByTypeAsync(type);
             }
             catch (Exception ex)
             {
@@ -73,9 +68,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var settings = await _advancedSettingsDataController.GetOptionsByTypeAsync(type);
-
-                return settings;
+                return await _advancedSettingsDataController.GetOptionsByTypeAsync(type);
             }
             catch (Exception ex)
             {
@@ -88,9 +81,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var settings = await _advancedSettingsDataController.GetAllAsync();
-
-                return settings;
+                return await _advancedSettingsDataController.GetAllAsync();
             }
             catch (Exception ex)
             {
@@ -316,8 +307,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _advancedSettingsDataController.UpdateAsync(model);
-                return res;
+                return await _advancedSettingsDataController.UpdateAsync(model);
             }
             catch (Exception ex)
             {
@@ -330,8 +320,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _advancedSettingsDataController.UpdateEnabledStatusAsync(id, enabled);
-                return res;
+                return await _advancedSettingsDataController.UpdateEnabledStatusAsync(id, enabled);
             }
             catch (Exception ex)
             {
@@ -344,8 +333,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _advancedSettingsDataController.UpdateEnabledStatusAsync(type, enabled);
-                return res;
+                return await _advancedSettingsDataController.UpdateEnabledStatusAsync(type, enabled);
             }
             catch (Exception ex)
             {
@@ -358,8 +346,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _advancedSettingsDataController.UpdateOptionsAsync(type, options);
-                return res;
+                return await _advancedSettingsDataController.UpdateOptionsAsync(type, options);
             }
             catch (Exception ex)
             {
@@ -377,8 +364,7 @@ namespace LuggageBox.BasicStructure.Services
             try
             {
                 var serialized = JsonConvert.SerializeObject(options);
-                var res = await _advancedSettingsDataController.UpdateOptionsAsync(type, serialized);
-                return res;
+                return await _advancedSettingsDataController.UpdateOptionsAsync(type, serialized);
             }
             catch (Exception ex)
             {
@@ -400,8 +386,7 @@ namespace LuggageBox.BasicStructure.Services
                 {
                     GpioPin = options.GpioPin
                 });
-                var res = await _advancedSettingsDataController.UpdateOptionsAndEnabledStatusAsync(type, options.Enabled, serialized);
-                return res;
+                return await _advancedSettingsDataController.UpdateOptionsAndEnabledStatusAsync(type, options.Enabled, serialized);
             }
             catch (Exception ex)
             {
@@ -414,8 +399,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _advancedSettingsDataController.UpdateOptionsAndEnabledStatusAsync(type, enabled, options);
-                return res;
+                return await _advancedSettingsDataController.UpdateOptionsAndEnabledStatusAsync(type, enabled, options);
             }
             catch (Exception ex)
             {
@@ -428,8 +412,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _advancedSettingsDataController.DeleteAsync(id);
-                return res;
+                return await _advancedSettingsDataController.DeleteAsync(id);
             }
             catch (Exception ex)
             {
@@ -445,8 +428,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _advancedSettingsDataController.RemoveAll();
-                return res;
+                return await _advancedSettingsDataController.RemoveAll();
             }
             catch (Exception ex)
             {

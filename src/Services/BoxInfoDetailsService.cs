@@ -28,14 +28,12 @@ namespace LuggageBox.BasicStructure.Services
 
         public async Task<IEnumerable<BoxInfoDetails>> GetAll()
         {
-            var res = await _boxInfoDetailsDataController.GetAll();
-            return res;
+            return await _boxInfoDetailsDataController.GetAll();
         }
 
         public async Task<IEnumerable<BoxInfoDetails>> GetByBoxId(Guid boxId)
         {
-            var res = await _boxInfoDetailsDataController.GetByBoxId(boxId);
-            return res;
+            return await _boxInfoDetailsDataController.GetByBoxId(boxId);
         }
 
         /// <summary>

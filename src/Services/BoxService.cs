@@ -73,8 +73,7 @@ namespace LuggageBox.BasicStructure.Services
         }
         public async Task<bool> Delete(Guid boxId)
         {
-            var res = await _boxesDataController.DeleteAsync(boxId);
-            return res;
+            return await _boxesDataController.DeleteAsync(boxId);
         }
 
         public async Task<bool> Update(Box box)
@@ -118,30 +117,23 @@ namespace LuggageBox.BasicStructure.Services
         public async Task<bool> UpdateStatus(BoxBase box, BoxStatus boxStatus)
         {
             box.Status = boxStatus;
-            var res = await _boxesDataController.UpdateAsync(box);
-            return res;
+            return await _boxesDataController.UpdateAsync(box);
         }
         public async Task<bool> UpdateStatus(Guid boxId, BoxStatus boxStatus)
         {
-            var res = await _boxesDataController.UpdateAsync(boxId, boxStatus);
-            return res;
+            return await _boxesDataController.UpdateAsync(boxId, boxStatus);
         }
         public async Task<IEnumerable<BoxBaseExt>> GetAllEnabledAsync()
         {
-            var res = await _boxesDataController.GetAllEnabledAsync();
-            return res;
+            return await _boxesDataController.GetAllEnabledAsync();
         }
         public async Task<IEnumerable<BoxBase>> GetAll()
         {
-            var res = await _boxesDataController.GetAllAsync();
-            if (res != null) return res;
-            return null;
+            return await _boxesDataController.GetAllAsync();
         }
         public async Task<IEnumerable<BoxBase>> GetAllWithoutMaster()
         {
-            var res = await _boxesDataController.GetAllWithoutMasterAsync();
-            if (res != null) return res;
-            return null;
+            return await _boxesDataController.GetAllWithoutMasterAsync();
         }
         public async Task<int> GetAllOpen()
         {
@@ -185,8 +177,7 @@ namespace LuggageBox.BasicStructure.Services
                     }
                     locks.Add(lockItem);
                 }
-                Box boxRes = new Box(box, locks);
-                return boxRes;
+                return new Box(box, locks);
             } catch (Exception ex)
             {
                 // Logged here and rethrown, so callers still see the failure.
@@ -216,8 +207,7 @@ namespace LuggageBox.BasicStructure.Services
                     }
                     locks.Add(lockItem);
                 }
-                Box boxRes = new Box(box, locks);
-                return boxRes;
+                return new Box(box, locks);
             }
             catch (Exception ex)
             {
@@ -265,8 +255,7 @@ namespace LuggageBox.BasicStructure.Services
 
                 box.Disable = isDisable;
 
-                var res = await _boxesDataController.UpdateAsync(box);
-                return res;
+                return await _boxesDataController.UpdateAsync(box);
             } catch (Exception ex)
             {
                 LoggerHelper.Here(Logger).Error(ex, ex.Message);
@@ -341,8 +330,7 @@ namespace LuggageBox.BasicStructure.Services
                     return false;
                 var box = await _boxesDataController.GetByIdAsync(boxId);
                 box.OpenTime = openTime;
-                var res = await _boxesDataController.UpdateAsync(box);
-                return res;
+                return await _boxesDataController.UpdateAsync(box);
             }
             catch (Exception ex)
             {

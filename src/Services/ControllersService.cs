@@ -37,14 +37,12 @@ public class ControllersService : IControllersService
 
     public Task<IEnumerable<Controller>> GetAll()
     {
-        var task = _controllersDataController.GetAllAsync();
-        return task;
+        return _controllersDataController.GetAllAsync();
     }
 
     public Task<Controller> GetById(Guid controllerId)
     {
-        var task = _controllersDataController.GetById(controllerId);
-        return task;
+        return _controllersDataController.GetById(controllerId);
     }
     
     public async Task<bool> ChangeControllerWorkingStatus(Guid controllerId, bool isWorking)

@@ -28,14 +28,12 @@ public class IntrusionInfoService : IIntrusionInfoService
         // A null model is rejected with false instead of reaching the store.
         if (model == null) return false;
         
-        var res = await _intrusionInfoData.CreateAsync(model);
-        return res;
+        return await _intrusionInfoData.CreateAsync(model);
     }
 
     public async Task<IEnumerable<IntrusionInfo>> GetAll()
     {
-        var res = await _intrusionInfoData.GetAllAsync();
-        return res;
+        return await _intrusionInfoData.GetAllAsync();
     }
 
     public async Task<IntrusionInfo> GetById(Guid id)
@@ -45,8 +43,7 @@ public class IntrusionInfoService : IIntrusionInfoService
             // An empty id returns null without a query, the same result as an id that is not
             // found.
             if (id == Guid.Empty) return null;
-            var info = await _intrusionInfoData.GetByIdAsync(id);
-            return info;
+            return await _intrusionInfoData.GetByIdAsync(id);
         }
         catch (Exception ex)
         {
@@ -62,8 +59,7 @@ public class IntrusionInfoService : IIntrusionInfoService
     {
         try
         {
-            var info = await _intrusionInfoData.GetAllNotNotifiedServerAsync();
-            return info;
+            return await _intrusionInfoData.GetAllNotNotifiedServerAsync();
         }
         catch (Exception ex)
         {
@@ -74,14 +70,12 @@ public class IntrusionInfoService : IIntrusionInfoService
 
     public async Task<bool> Update(IntrusionInfo model)
     {
-        var res = await _intrusionInfoData.UpdateAsync(model);
-        return res;
+        return await _intrusionInfoData.UpdateAsync(model);
     }
     
     public async Task<bool> UpdateStatus(Guid id, bool canceled)
     {
-        var res = await _intrusionInfoData.UpdateStatusAsync(id, canceled);
-        return res;
+        return await _intrusionInfoData.UpdateStatusAsync(id, canceled);
     }
     /// <summary>
     /// Only the notification flag changes; the cancelled status set by UpdateStatus is left as
@@ -89,13 +83,11 @@ public class IntrusionInfoService : IIntrusionInfoService
     /// </summary>
     public async Task<bool> UpdateNotifiedServer(Guid id, bool notified)
     {
-        var res = await _intrusionInfoData.UpdateNotifiedServerAsync(id, notified);
-        return res;
+        return await _intrusionInfoData.UpdateNotifiedServerAsync(id, notified);
     }
 
     public async Task<bool> Delete(Guid id)
     {
-        var res = await _intrusionInfoData.DeleteAsync(id);
-        return res;
+        return await _intrusionInfoData.DeleteAsync(id);
     }
 }

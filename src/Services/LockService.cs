@@ -40,8 +40,7 @@ namespace LuggageBox.BasicStructure.Services
             {
                 var _lock = await _locksDataController.GetByIdAsync(lockId);
                 if (_lock == null) return false;
-                var res = await OpenAsync(_lock, numberAttempts);
-                return res;
+                return await OpenAsync(_lock, numberAttempts);
             }
             catch (Exception ex)
             {
@@ -114,8 +113,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var result = await _locksDataController.GetAllAsync();
-                return result;
+                return await _locksDataController.GetAllAsync();
             }
             catch (Exception ex)
             {
@@ -354,7 +352,7 @@ namespace LuggageBox.BasicStructure.Services
                 if (lockItem == null) return null;
                 var controller = await _controllersDataController.GetById(lockItem.ControllerId);
                 if (controller == null) return null;
-                var lockExt = new LockExt
+                return new LockExt
                 {
                     Id = lockItem.Id,
                     BoxId = lockItem.BoxId,
@@ -363,7 +361,6 @@ namespace LuggageBox.BasicStructure.Services
                     Controller = controller,
                     ControllerId = lockItem.ControllerId
                 };
-                return lockExt;
             }
             catch (Exception ex)
             {

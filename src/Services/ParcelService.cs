@@ -48,8 +48,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _parcelDataController.CreateAsync(parcel);
-                return res;
+                return await _parcelDataController.CreateAsync(parcel);
             }
             catch (Exception e)
             {
@@ -265,9 +264,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var isDeleted = await _parcelDataController.DeleteParcelByIdAsync(parcelId);
-
-                return isDeleted;
+                return await _parcelDataController.DeleteParcelByIdAsync(parcelId);
             }
             catch (Exception e)
             {
@@ -281,9 +278,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var isDeleted = await _parcelDataController.DeleteNotChangedParcelsAsync();
-
-                return isDeleted;
+                return await _parcelDataController.DeleteNotChangedParcelsAsync();
             }
             catch (Exception e)
             {
@@ -297,9 +292,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var isDeleted = await _parcelDataController.DeleteFinishedParcels();
-
-                return isDeleted;
+                return await _parcelDataController.DeleteFinishedParcels();
             }
             catch (Exception e)
             {
@@ -336,8 +329,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _parcelItemDataController.UpdateAsync(parcelItem);
-                return res;
+                return await _parcelItemDataController.UpdateAsync(parcelItem);
             }
             catch (Exception e)
             {
@@ -354,8 +346,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _changedParcelsDataController.InsertOrUpdateAsync(parcelItem);
-                return res;
+                return await _changedParcelsDataController.InsertOrUpdateAsync(parcelItem);
             }
             catch (Exception e)
             {
@@ -397,9 +388,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var parcelItem = await _parcelItemDataController.GetByBoxId(boxId);
-                
-                return parcelItem;
+                return await _parcelItemDataController.GetByBoxId(boxId);
             }
             catch (Exception e)
             {

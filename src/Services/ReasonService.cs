@@ -29,8 +29,7 @@ public class ReasonService : IReasonService
     {
         try
         {
-            var res = await _reasonDataController.CreateAsync(reason);
-            return res;
+            return await _reasonDataController.CreateAsync(reason);
         }
         catch (Exception e)
         {
@@ -43,8 +42,7 @@ public class ReasonService : IReasonService
     {
         try
         {
-            var res = await _reasonDataController.InsertOrUpdateAsync(reason);
-            return res;
+            return await _reasonDataController.InsertOrUpdateAsync(reason);
         }
         catch (Exception e)
         {
@@ -57,8 +55,7 @@ public class ReasonService : IReasonService
     {
         try
         {
-            var reasons = await _reasonDataController.GetAllAsync();
-            return reasons;
+            return await _reasonDataController.GetAllAsync();
         }
         catch (Exception e)
         {
@@ -75,8 +72,7 @@ public class ReasonService : IReasonService
     {
         try
         {
-            var reasons = await _reasonDataController.GetAllByTypeAsync(reasonType);
-            return reasons;
+            return await _reasonDataController.GetAllByTypeAsync(reasonType);
         }
         catch (Exception e)
         {
@@ -89,8 +85,7 @@ public class ReasonService : IReasonService
     {
         try
         {
-            var reasons = await _reasonDataController.GetByIdAsync(reasonId);
-            return reasons;
+            return await _reasonDataController.GetByIdAsync(reasonId);
         }
         catch (Exception e)
         {
@@ -107,8 +102,7 @@ public class ReasonService : IReasonService
     {
         try
         {
-            var isDeleted = await _reasonDataController.DeleteById(reasonId);
-            return isDeleted;
+            return await _reasonDataController.DeleteById(reasonId);
         }
         catch (Exception e)
         {
@@ -124,8 +118,7 @@ public class ReasonService : IReasonService
     {
         try
         {
-            var isDeleted = await _reasonDataController.DeleteAll();
-            return isDeleted;
+            return await _reasonDataController.DeleteAll();
         }
         catch (Exception e)
         {

@@ -59,8 +59,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _stacksDataController.DeleteAsync(stackId);
-                return res;
+                return await _stacksDataController.DeleteAsync(stackId);
             }
             catch (Exception e)
             {
@@ -73,8 +72,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _stacksDataController.UpdateAsync(stack);
-                return res;
+                return await _stacksDataController.UpdateAsync(stack);
             }
             catch (Exception e)
             {
@@ -256,8 +254,7 @@ namespace LuggageBox.BasicStructure.Services
                 if (masterStackBase == null)
                     return null;
 
-                var masterStack = await GetById(masterStackBase.Id);
-                return masterStack;
+                return await GetById(masterStackBase.Id);
             }
             catch (Exception ex)
             {
@@ -270,9 +267,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var masterStackBase = await _stacksDataController.GetMasterStack();
-
-                return masterStackBase;
+                return await _stacksDataController.GetMasterStack();
             }
             catch (Exception ex)
             {
@@ -300,7 +295,7 @@ namespace LuggageBox.BasicStructure.Services
                     var boxItem = await _boxService.GetById(item.Id);
                     boxes.Add(boxItem);
                 }
-                var boxesStack = new BoxesStack()
+                return new BoxesStack()
                 {
                     Id = stack.Id,
                     Description = stack.Description,
@@ -310,7 +305,6 @@ namespace LuggageBox.BasicStructure.Services
                     Type = stack.Type,
                     Options = stack.Options
                 };
-                return boxesStack;
             }
             catch (Exception ex)
             {
@@ -325,8 +319,7 @@ namespace LuggageBox.BasicStructure.Services
         /// </summary>
         public async Task<StackBase> GetByBoxId(Guid boxId)
         {
-            var res = await _stacksDataController.GetByBoxIdAsync(boxId);
-            return res;
+            return await _stacksDataController.GetByBoxIdAsync(boxId);
         }
 
         #region StackLight Config
@@ -337,16 +330,14 @@ namespace LuggageBox.BasicStructure.Services
         public async Task<bool> CreateStackLightConfig(StackLightModel stackLight)
         {
             if (stackLight == null) return false;
-            var res = await _stackLightDataController.CreateAsync(stackLight);
-            return res;
+            return await _stackLightDataController.CreateAsync(stackLight);
         }
 
         public async Task<StackLightModel> GetStackLightConfigByStackId(Guid stackId)
         {
             try
             {
-                var stackLight = await _stackLightDataController.GetByStackIdAsync(stackId);
-                return stackLight;
+                return await _stackLightDataController.GetByStackIdAsync(stackId);
             }
             catch (Exception ex)
             {
@@ -359,8 +350,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _stackLightDataController.UpdateAsync(stackLight);
-                return res;
+                return await _stackLightDataController.UpdateAsync(stackLight);
             }
             catch (Exception ex)
             {
@@ -373,8 +363,7 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                var res = await _stackLightDataController.UpdateByStackIdAsync(stackLight);
-                return res;
+                return await _stackLightDataController.UpdateByStackIdAsync(stackLight);
             }
             catch (Exception ex)
             {

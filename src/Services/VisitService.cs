@@ -32,9 +32,7 @@ public class VisitService: IVisitService
     {
         try
         {
-            var result = await _visitDataController.Create(model);
-
-            return result;
+            return await _visitDataController.Create(model);
         }
         catch (Exception e)
         {
@@ -49,9 +47,7 @@ public class VisitService: IVisitService
     {
         try
         {
-            var result = await _visitDataController.GetAll();
-
-            return result;
+            return await _visitDataController.GetAll();
         }
         catch (Exception e)
         {
@@ -65,9 +61,7 @@ public class VisitService: IVisitService
     {
         try
         {
-            var result = await _visitDataController.GetAllByPage(page);
-
-            return result;
+            return await _visitDataController.GetAllByPage(page);
         }
         catch (Exception e)
         {
@@ -80,9 +74,7 @@ public class VisitService: IVisitService
     {
         try
         {
-            var result = await _visitDataController.DeleteById(recordId);
-
-            return result;
+            return await _visitDataController.DeleteById(recordId);
         }
         catch (Exception e)
         {
@@ -95,9 +87,7 @@ public class VisitService: IVisitService
     {
         try
         {
-            var result = await _visitDataController.DeleteAll();
-
-            return result;
+            return await _visitDataController.DeleteAll();
         }
         catch (Exception e)
         {

@@ -263,8 +263,7 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
                 // Max throws on an empty sequence, so the empty case is answered before it.
                 if (res is null || !res.Any())
                     return 0;
-                var maxSlaveId = res.Max(x => x.SlaveId);
-                return maxSlaveId;
+                return res.Max(x => x.SlaveId);
             }
             catch (Exception ex)
             {

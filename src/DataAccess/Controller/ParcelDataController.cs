@@ -37,7 +37,7 @@ public class ParcelDataController
             // The returned task is handed back without awaiting, so this catch only logs errors
             // raised while setting up the call. A failure inside the insert reaches the caller's
             // await without being logged here.
-            var res = _sqLiteRepository.ExecuteNonQueryBoolAsync
+            return _sqLiteRepository.ExecuteNonQueryBoolAsync
             ($@"
                     INSERT INTO Parcels 
                         (Id, ParcelNumber, CustomerCode, StartDeliveryAt, EndDeliveryAt, CreatedAt, UpdatedAt) 
@@ -45,8 +45,6 @@ public class ParcelDataController
                         (@Id, @ParcelNumber, @CustomerCode,@StartDeliveryAt, @EndDeliveryAt, @CreatedAt, @UpdatedAt)
                 ",
                     parametrs);
-
-            return res;
         }
         catch (Exception e)
         {
@@ -74,7 +72,7 @@ public class ParcelDataController
 
             // On conflict every column is replaced, CreatedAt included, so the stored creation
             // time always becomes the one on the passed parcel.
-            var res = _sqLiteRepository.ExecuteNonQueryBoolAsync
+            return _sqLiteRepository.ExecuteNonQueryBoolAsync
             ($@"
                     INSERT INTO Parcels 
                         (Id, ParcelNumber, CustomerCode, StartDeliveryAt, EndDeliveryAt, CreatedAt, UpdatedAt) 
@@ -91,8 +89,6 @@ public class ParcelDataController
                     WHERE Id = @Id
                 ",
                     parametrs);
-
-            return res;
         }
         catch (Exception e)
         {
@@ -129,10 +125,8 @@ public class ParcelDataController
                     WHERE Id = @Id
                 ";
 
-            var res = _sqLiteRepository.ExecuteNonQueryBoolAsync(query,
+            return _sqLiteRepository.ExecuteNonQueryBoolAsync(query,
                     parametrs);
-
-            return res;
         }
         catch (Exception e)
         {

@@ -107,8 +107,7 @@ public class SqLiteRepository : ISqLiteRepository
             using var connection = GetConnection();
             await connection.OpenAsync();
 
-            TModel? row = await connection.QueryFirstOrDefaultAsync<TModel?>(query, parameters);
-            return row;
+            return await connection.QueryFirstOrDefaultAsync<TModel?>(query, parameters);
         }
         finally
         {
@@ -132,8 +131,7 @@ public class SqLiteRepository : ISqLiteRepository
             using var connection = GetConnection();
             await connection.OpenAsync();
 
-            IEnumerable<TModel?> row = await connection.QueryAsync<TModel?>(query, parameters);
-            return row;
+            return await connection.QueryAsync<TModel?>(query, parameters);
         }
         finally
         {
@@ -157,9 +155,7 @@ public class SqLiteRepository : ISqLiteRepository
             await connection.OpenAsync();
 
             // Returns the count of rows changed, as reported by SQLite.
-            int row = await connection.ExecuteAsync(query, parameters);
-
-            return row;
+            return await connection.ExecuteAsync(query, parameters);
         }
         finally
         {

@@ -17,7 +17,6 @@ internal class DateTimeTypeHandler : SqlMapper.TypeHandler<DateTime>
     {
         // Parses the stored text with the current culture, which also reads the text SetValue
         // writes.
-        var result = DateTime.Parse(value.ToString());
-        return result;
+        return DateTime.Parse(value.ToString());
     }
 }

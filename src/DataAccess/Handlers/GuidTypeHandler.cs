@@ -18,7 +18,6 @@ internal class GuidTypeHandler : SqlMapper.TypeHandler<Guid>
     public override Guid Parse(object value)
     {
         // Throws on null or on text that is not a Guid. Both upper and lower case are accepted.
-        var result = new Guid(value.ToString());
-        return result;
+        return new Guid(value.ToString());
     }
 }
