@@ -99,7 +99,7 @@ namespace LuggageBox.BasicStructure.Services
 
             // Existing lock links for this compartment are cleared first, so the list in box.Locks
             // replaces them rather than adding to them.
-            var clearRes = await _locksDataController.ClearLocksForBox(box.Id);
+            await _locksDataController.ClearLocksForBox(box.Id);
             var locks = await _locksDataController.GetByBoxIdAsync(box.Id);
             // Links are written only when none remain after clearing; an empty or null box.Locks
             // leaves the compartment with no locks.

@@ -311,7 +311,7 @@ public class LockerConfiguratorService : ILockerConfiguratorService
                         HardwareId = hardwareId,
                         Disable = false,
                     };
-                    var createRes = await _locksDataController.CreateAsync(lockModel);
+                    await _locksDataController.CreateAsync(lockModel);
                 }
                 else
                 {
@@ -380,7 +380,7 @@ public class LockerConfiguratorService : ILockerConfiguratorService
                     Type = StackType.Default
                 };
 
-                var isCreatedStack = await _stacksDataController.CreateAsync(stack);
+                await _stacksDataController.CreateAsync(stack);
                 await _stackLightDataController.CreateAsync(new StackLightModel(stack.Id));
             }          
             
@@ -445,7 +445,7 @@ public class LockerConfiguratorService : ILockerConfiguratorService
                         HardwareId = boxNumber < 2 ? locks[boxNumber - 1] : locks[boxNumber - 2],
                         Disable = false,
                     };
-                    var _lock = await _locksDataController.CreateAsync(lockModel);
+                    await _locksDataController.CreateAsync(lockModel);
                 }
             }
             else if (locks.Count == 11 & enableCastConfig)
@@ -502,7 +502,7 @@ public class LockerConfiguratorService : ILockerConfiguratorService
                             HardwareId = sizesForStack[boxNumber - 1].Item5[0],
                             Disable = false,
                         };
-                        var _lock = await _locksDataController.CreateAsync(lockModel);
+                        await _locksDataController.CreateAsync(lockModel);
                     }
 
                     // Item4 equal to 2 marks a box that owns a second hardware lock in Item5[1].
@@ -518,7 +518,7 @@ public class LockerConfiguratorService : ILockerConfiguratorService
                                 HardwareId = sizesForStack[boxNumber - 1].Item5[1],
                                 Disable = false,
                             };
-                            var _lock = await _locksDataController.CreateAsync(lockModel);
+                            await _locksDataController.CreateAsync(lockModel);
                         }
                     }
                 }
@@ -559,7 +559,7 @@ public class LockerConfiguratorService : ILockerConfiguratorService
                         HardwareId = lockNumber,
                         Disable = false,
                     };
-                    var _lock = await _locksDataController.CreateAsync(lockModel);
+                    await _locksDataController.CreateAsync(lockModel);
                 }
             }
 

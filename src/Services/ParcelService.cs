@@ -312,7 +312,7 @@ namespace LuggageBox.BasicStructure.Services
             {
                 foreach (var parcel in parcels)
                 {
-                    var isDeleted = await _parcelDataController.DeleteParcelByIdAsync(parcel.Id);
+                    await _parcelDataController.DeleteParcelByIdAsync(parcel.Id);
                 }
 
                 return true;
