@@ -112,51 +112,51 @@ namespace LuggageBox.BasicStructure.Services
                             // If Options is invalid JSON the exception ends the whole method, so
                             // one bad row prevents returning any settings; if it is the JSON
                             // literal null, reading Port throws.
-                            var options1 = JsonConvert.DeserializeObject<AirQualitiesSensorOptionsModel>(settingItem.Options);
+                            var airQualitiesSensorOptions = JsonConvert.DeserializeObject<AirQualitiesSensorOptionsModel>(settingItem.Options);
                             newModel.AirQualitiesSensorOptionsModel = new AirQualitiesSensorOptionsModel
                             {
                                 Enabled = settingItem.Enabled, 
-                                Port = options1.Port
+                                Port = airQualitiesSensorOptions.Port
                             };
                             break;
                         
                         case TypeAdvancedSetting.Fan:
-                            var options2 = JsonConvert.DeserializeObject<FanOptionsModel>(settingItem.Options);
+                            var fanOptions = JsonConvert.DeserializeObject<FanOptionsModel>(settingItem.Options);
                             newModel.FanOptionsModel = new FanOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                Relay = options2.Relay,
-                                CallbackUrl = options2.CallbackUrl
+                                Relay = fanOptions.Relay,
+                                CallbackUrl = fanOptions.CallbackUrl
                             };
                             break;
                         
                         case TypeAdvancedSetting.Siren:
-                            var options3 = JsonConvert.DeserializeObject<SirenOptionsModel>(settingItem.Options);
+                            var sirenOptions = JsonConvert.DeserializeObject<SirenOptionsModel>(settingItem.Options);
                             newModel.SirenOptionsModel = new SirenOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                Relay = options3.Relay
+                                Relay = sirenOptions.Relay
                             };
                             break;
                         
                         case TypeAdvancedSetting.ClimateControl:
-                            var options4 = JsonConvert.DeserializeObject<ClimateControlOptionsModel>(settingItem.Options);
+                            var climateControlOptions = JsonConvert.DeserializeObject<ClimateControlOptionsModel>(settingItem.Options);
                             newModel.ClimateControlOptionsModel = new ClimateControlOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                HumidityFan = options4.HumidityFan,
-                                HumidityFanDeviation = options4.HumidityFanDeviation,
-                                TemperatureFan = options4.TemperatureFan,
-                                TemperatureFanDeviation = options4.TemperatureFanDeviation,
-                                TemperatureHeatElem = options4.TemperatureHeatElem,
-                                TemperatureHeatElemDeviation = options4.TemperatureHeatElemDeviation
+                                HumidityFan = climateControlOptions.HumidityFan,
+                                HumidityFanDeviation = climateControlOptions.HumidityFanDeviation,
+                                TemperatureFan = climateControlOptions.TemperatureFan,
+                                TemperatureFanDeviation = climateControlOptions.TemperatureFanDeviation,
+                                TemperatureHeatElem = climateControlOptions.TemperatureHeatElem,
+                                TemperatureHeatElemDeviation = climateControlOptions.TemperatureHeatElemDeviation
                             };
                             break;
                         
                         case TypeAdvancedSetting.Speaker:
                             // Only Enabled is copied for this type; any other fields in the JSON
                             // are dropped.
-                            var options5 = JsonConvert.DeserializeObject<SpeakerOptionsModel>(settingItem.Options);
+                            var speakerOptions = JsonConvert.DeserializeObject<SpeakerOptionsModel>(settingItem.Options);
                             newModel.SpeakerOptionsModel = new SpeakerOptionsModel
                             {
                                 Enabled = settingItem.Enabled
@@ -164,49 +164,49 @@ namespace LuggageBox.BasicStructure.Services
                             break;
                         
                         case TypeAdvancedSetting.HeatingElement:
-                            var options6 = JsonConvert.DeserializeObject<HeatElemOptionsModel>(settingItem.Options);
+                            var heatElemOptions = JsonConvert.DeserializeObject<HeatElemOptionsModel>(settingItem.Options);
                             newModel.HeatElemOptionsModel = new HeatElemOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                Relay = options6.Relay,
-                                CallbackUrl = options6.CallbackUrl
+                                Relay = heatElemOptions.Relay,
+                                CallbackUrl = heatElemOptions.CallbackUrl
                             };
                             break;
                         
                         case TypeAdvancedSetting.StackLight:
-                            var options7 = JsonConvert.DeserializeObject<StackLightOptionsModel>(settingItem.Options);
+                            var stackLightOptions = JsonConvert.DeserializeObject<StackLightOptionsModel>(settingItem.Options);
                             newModel.StackLightOptionsModel = new StackLightOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                Port = options7.Port,
-                                SlaveId = options7.SlaveId,
-                                MaxLeftLedCount = options7.MaxLeftLedCount,
-                                MaxRightLedCount = options7.MaxRightLedCount
+                                Port = stackLightOptions.Port,
+                                SlaveId = stackLightOptions.SlaveId,
+                                MaxLeftLedCount = stackLightOptions.MaxLeftLedCount,
+                                MaxRightLedCount = stackLightOptions.MaxRightLedCount
                             };
                             break;
                         
                         case TypeAdvancedSetting.TemperatureHumidity:
-                            var options8 = JsonConvert.DeserializeObject<TempHumOptionsModel>(settingItem.Options);
+                            var tempHumOptions = JsonConvert.DeserializeObject<TempHumOptionsModel>(settingItem.Options);
                             newModel.TempHumOptionsModel = new TempHumOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                GpioPin = options8.GpioPin
+                                GpioPin = tempHumOptions.GpioPin
                             };
                             break;
                         
                         case TypeAdvancedSetting.ExternalDevicesCommunicator:
-                            var options9 = JsonConvert.DeserializeObject<ExternalDevicesOptionsModel>(settingItem.Options);
+                            var externalDevicesOptions = JsonConvert.DeserializeObject<ExternalDevicesOptionsModel>(settingItem.Options);
                             newModel.ExternalDevicesOptionsModel = new ExternalDevicesOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                Port = options9.Port
+                                Port = externalDevicesOptions.Port
                             };
                             break;
                         
                         case TypeAdvancedSetting.PowerMeterSensor:
                             // As with the speaker, only Enabled is kept, so the deserialized
                             // options are read but not used.
-                            var options10 = JsonConvert.DeserializeObject<PowerMeterOptionsModel>(settingItem.Options);
+                            var powerMeterOptions = JsonConvert.DeserializeObject<PowerMeterOptionsModel>(settingItem.Options);
                             newModel.PowerMeterOptionsModel = new PowerMeterOptionsModel
                             {
                                 Enabled = settingItem.Enabled
@@ -214,17 +214,17 @@ namespace LuggageBox.BasicStructure.Services
                             break;
                         
                         case TypeAdvancedSetting.PresenceSensor:
-                            var options11 = JsonConvert.DeserializeObject<PresenceOptionsModel>(settingItem.Options);
+                            var presenceOptions = JsonConvert.DeserializeObject<PresenceOptionsModel>(settingItem.Options);
                             newModel.PresenceOptionsModel = new PresenceOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                CallbackUrl = options11.CallbackUrl
+                                CallbackUrl = presenceOptions.CallbackUrl
                             };
                             break;
                         
                         case TypeAdvancedSetting.DoorSensor:
                             // Only Enabled is kept for the door sensor.
-                            var options12 = JsonConvert.DeserializeObject<DoorOptionsModel>(settingItem.Options);
+                            var doorOptions = JsonConvert.DeserializeObject<DoorOptionsModel>(settingItem.Options);
                             newModel.DoorOptionsModel = new DoorOptionsModel
                             {
                                 Enabled = settingItem.Enabled
@@ -232,63 +232,63 @@ namespace LuggageBox.BasicStructure.Services
                             break;
                         
                         case TypeAdvancedSetting.BarcodeScanner:
-                            var options13 = JsonConvert.DeserializeObject<BarcodeScannerOptionsModel>(settingItem.Options);
+                            var barcodeScannerOptions = JsonConvert.DeserializeObject<BarcodeScannerOptionsModel>(settingItem.Options);
                             newModel.BarcodeScannerOptionsModel = new BarcodeScannerOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                CallbackUrl = options13.CallbackUrl,
-                                Port = options13.Port,
-                                BaudRate = options13.BaudRate
+                                CallbackUrl = barcodeScannerOptions.CallbackUrl,
+                                Port = barcodeScannerOptions.Port,
+                                BaudRate = barcodeScannerOptions.BaudRate
                             };
                             break;
                         
                         case TypeAdvancedSetting.Intrusion:
-                            var options14 = JsonConvert.DeserializeObject<IntrusionOptionsModel>(settingItem.Options);
+                            var intrusionOptions = JsonConvert.DeserializeObject<IntrusionOptionsModel>(settingItem.Options);
                             newModel.IntrusionOptionsModel = new IntrusionOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                CallbackUrl = options14.CallbackUrl
+                                CallbackUrl = intrusionOptions.CallbackUrl
                             };
                             break;
                         
                         case TypeAdvancedSetting.LocksStatusControl:
-                            var options15 = JsonConvert.DeserializeObject<LocksStatusControlOptionsModel>(settingItem.Options);
+                            var locksStatusControlOptions = JsonConvert.DeserializeObject<LocksStatusControlOptionsModel>(settingItem.Options);
                             newModel.LocksStatusControlOptionsModel = new LocksStatusControlOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                EnabledLedAutoSequence = options15.EnabledLedAutoSequence,
-                                CallbackUrl = options15.CallbackUrl
+                                EnabledLedAutoSequence = locksStatusControlOptions.EnabledLedAutoSequence,
+                                CallbackUrl = locksStatusControlOptions.CallbackUrl
                             };
                             break;
 
                         case TypeAdvancedSetting.MasterStackLight:
-                            var options16 = JsonConvert.DeserializeObject<MasterStackLightOptionsModel>(settingItem.Options);
+                            var masterStackLightOptions = JsonConvert.DeserializeObject<MasterStackLightOptionsModel>(settingItem.Options);
                             newModel.MasterStackLightOptionsModel = new MasterStackLightOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                Relay = options16.Relay
+                                Relay = masterStackLightOptions.Relay
                             };
                             break;
                         
                         case TypeAdvancedSetting.MainLight:
-                            var options17 = JsonConvert.DeserializeObject<MainLightOptionsModel>(settingItem.Options);
+                            var mainLightOptions = JsonConvert.DeserializeObject<MainLightOptionsModel>(settingItem.Options);
                             newModel.MainLightOptionsModel = new MainLightOptionsModel
                             {
                                 Enabled = settingItem.Enabled,
-                                Relay = options17.Relay
+                                Relay = mainLightOptions.Relay
                             };
                             break;
                         
                         case TypeAdvancedSetting.ScreenAdvertisement:
                             // Advertisement, orientation and interval are copied from JSON;
                             // Enabled still comes from the row.
-                            var options18 = JsonConvert.DeserializeObject<ScreenAdvertisementOptionalModel>(settingItem.Options);
+                            var screenAdvertisementOptions = JsonConvert.DeserializeObject<ScreenAdvertisementOptionalModel>(settingItem.Options);
                             newModel.ScreenAdvertisementOptionalModel = new ScreenAdvertisementOptionalModel
                             {
                                 Enabled = settingItem.Enabled,
-                                Advertisement = options18.Advertisement,
-                                VideoOrientation = options18.VideoOrientation,
-                                TimeInterval = options18.TimeInterval
+                                Advertisement = screenAdvertisementOptions.Advertisement,
+                                VideoOrientation = screenAdvertisementOptions.VideoOrientation,
+                                TimeInterval = screenAdvertisementOptions.TimeInterval
                             };
                             break;
                     }

@@ -137,11 +137,11 @@ namespace LuggageBox.BasicStructure.Services
         }
         public async Task<int> GetAllOpen()
         {
-            var trays = await _controllersDataController.GetAllAsync();
+            var controllers = await _controllersDataController.GetAllAsync();
             // First throws InvalidOperationException when no controller is stored; only this first
             // controller's locks are counted.
-            Controller tray = trays.First();
-            var hardwareCom = Communicator.GetLocksCommunicator(tray.PortName, tray.SlaveId, tray.FirmwareVersion, tray.CommunicationProtocol);
+            Controller controller = controllers.First();
+            var hardwareCom = Communicator.GetLocksCommunicator(controller.PortName, controller.SlaveId, controller.FirmwareVersion, controller.CommunicationProtocol);
             if (hardwareCom == null)
             {
                 LoggerHelper.Here(Logger).Information($"BasicStructure BoxService GetAllOpen hardwareCOM == null");

@@ -266,16 +266,16 @@ namespace LuggageBox.BasicStructure.Services
 
                         // The firmware version value is cast to the device type used to decide
                         // whether this is a chilled compartment controller.
-                        var m = new Mint.Hardware.Devices.Entities.InfoModel { Type = (Mint.Hardware.Devices.Entities.DeviceType)_controller.FirmwareVersion };
+                        var infoModel = new Mint.Hardware.Devices.Entities.InfoModel { Type = (Mint.Hardware.Devices.Entities.DeviceType)_controller.FirmwareVersion };
 
                         // Temperature listening is registered even when the controller did not
                         // answer the probe in this pass.
-                        if (Mint.Hardware.Locks.Helpers.DeviceTypeHelper.IsFreshBox(m))
+                        if (Mint.Hardware.Locks.Helpers.DeviceTypeHelper.IsFreshBox(infoModel))
                         {
                             Mint.Hardware.Locks.FreshBox.FreshBoxTemperatureListener.Instance.AddControllerToListening(
                                                     _controller.PortName,
                                                     _controller.SlaveId,
-                                                    m.Type,
+                                                    infoModel.Type,
                                                     locks);
 
                             isFreshBox = true;

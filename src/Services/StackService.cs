@@ -418,12 +418,12 @@ namespace LuggageBox.BasicStructure.Services
                 foreach (var stack in res)
                 {
                     var boxesStack = await GetById(stack.Id);
-                    var boxesStackLightExt = new StackStructure(boxesStack);
+                    var stackStructure = new StackStructure(boxesStack);
                     var stackLight = await _stackLightDataController.GetByStackIdAsync(stack.Id);
                     if (stackLight != null)
-                        boxesStackLightExt.StackLight = stackLight;
+                        stackStructure.StackLight = stackLight;
 
-                    boxesStackList.Add(boxesStackLightExt);
+                    boxesStackList.Add(stackStructure);
                 }
                 return boxesStackList;
             }
@@ -984,7 +984,7 @@ namespace LuggageBox.BasicStructure.Services
 
         /// <summary>
         /// Builds a fixed five-stack layout, so development data can be reproduced without
-        /// randomness. The local list is named as if random, but its sizes are constants.
+        /// randomness.
         /// </summary>
         public async Task<bool> CreateHardcodeFakeStructure()
         {
@@ -1034,7 +1034,7 @@ namespace LuggageBox.BasicStructure.Services
                     {
                         var masterBoxNumber = 2;
 
-                        var newRandomSizesForStack =
+                        var sizesForStack =
                             new List<(int height, int width, int orderby)>()
                             {
                                 (4, 4, 1),
@@ -1045,7 +1045,7 @@ namespace LuggageBox.BasicStructure.Services
                                 (2, 4, 6),
                             };
 
-                        for (var boxNumber = 1; boxNumber <= newRandomSizesForStack.Count; boxNumber++)
+                        for (var boxNumber = 1; boxNumber <= sizesForStack.Count; boxNumber++)
                         {
 
                             var box = new Box()
@@ -1054,14 +1054,14 @@ namespace LuggageBox.BasicStructure.Services
                                 Deviation = null,
                                 Disable = false,
                                 Number = boxNumber == masterBoxNumber ? 0 : realBoxNumber,
-                                Size = newRandomSizesForStack[boxNumber - 1].height,
-                                Width = newRandomSizesForStack[boxNumber - 1].width,
+                                Size = sizesForStack[boxNumber - 1].height,
+                                Width = sizesForStack[boxNumber - 1].width,
                                 Status = BoxStatus.Free,
                                 Temperature = null,
                                 Type = BoxType.Default,
                                 DesireTemperature = null,
                                 IsMaster = boxNumber == masterBoxNumber,
-                                OrderBy = newRandomSizesForStack[boxNumber - 1].orderby,
+                                OrderBy = sizesForStack[boxNumber - 1].orderby,
                                 StackId = stack.Id,
                                 OpenTime = null
                             };
@@ -1084,7 +1084,7 @@ namespace LuggageBox.BasicStructure.Services
                     }
                     else if (stackNumber == 5)
                     {
-                        var newRandomSizesForStack =
+                        var sizesForStack =
                             new List<(int height, int width, int orderby, int countLock)>()
                             {
                                 (4, 4, 1, 1),
@@ -1096,7 +1096,7 @@ namespace LuggageBox.BasicStructure.Services
                                 (10, 12, 3, 2),
                             };
 
-                        for (var boxNumber = 1; boxNumber <= newRandomSizesForStack.Count; boxNumber++)
+                        for (var boxNumber = 1; boxNumber <= sizesForStack.Count; boxNumber++)
                         {
 
                             var box = new Box()
@@ -1105,14 +1105,14 @@ namespace LuggageBox.BasicStructure.Services
                                 Deviation = null,
                                 Disable = false,
                                 Number = realBoxNumber,
-                                Size = newRandomSizesForStack[boxNumber - 1].height,
-                                Width = newRandomSizesForStack[boxNumber - 1].width,
+                                Size = sizesForStack[boxNumber - 1].height,
+                                Width = sizesForStack[boxNumber - 1].width,
                                 Status = BoxStatus.Free,
                                 Temperature = null,
                                 Type = BoxType.Default,
                                 DesireTemperature = null,
                                 IsMaster = false,
-                                OrderBy = newRandomSizesForStack[boxNumber - 1].orderby,
+                                OrderBy = sizesForStack[boxNumber - 1].orderby,
                                 StackId = stack.Id,
                                 OpenTime = null
                             };
@@ -1124,7 +1124,7 @@ namespace LuggageBox.BasicStructure.Services
 
                             // countLock gives the number of locks per box. The 10x12 box gets two
                             // locks, and both share the same HardwareId.
-                            for (var i = 0; i < newRandomSizesForStack[boxNumber - 1].countLock; i++)
+                            for (var i = 0; i < sizesForStack[boxNumber - 1].countLock; i++)
                             {
                                 var lockItem = new Lock()
                                 {
@@ -1142,7 +1142,7 @@ namespace LuggageBox.BasicStructure.Services
                     }
                     else
                     {
-                        var newRandomSizesForStack =
+                        var sizesForStack =
                             new List<(int height, int width, int orderby, int countLock)>()
                             {
                                 (4, 4, 1, 1),
@@ -1157,7 +1157,7 @@ namespace LuggageBox.BasicStructure.Services
                                 (10, 12, 4, 2),
                             };
 
-                        for (var boxNumber = 1; boxNumber <= newRandomSizesForStack.Count; boxNumber++)
+                        for (var boxNumber = 1; boxNumber <= sizesForStack.Count; boxNumber++)
                         {
 
                             var box = new Box()
@@ -1166,14 +1166,14 @@ namespace LuggageBox.BasicStructure.Services
                                 Deviation = null,
                                 Disable = false,
                                 Number = realBoxNumber,
-                                Size = newRandomSizesForStack[boxNumber - 1].height,
-                                Width = newRandomSizesForStack[boxNumber - 1].width,
+                                Size = sizesForStack[boxNumber - 1].height,
+                                Width = sizesForStack[boxNumber - 1].width,
                                 Status = BoxStatus.Free,
                                 Temperature = null,
                                 Type = BoxType.Default,
                                 DesireTemperature = null,
                                 IsMaster = false,
-                                OrderBy = newRandomSizesForStack[boxNumber - 1].orderby,
+                                OrderBy = sizesForStack[boxNumber - 1].orderby,
                                 StackId = stack.Id,
                                 OpenTime = null
                             };
@@ -1182,7 +1182,7 @@ namespace LuggageBox.BasicStructure.Services
                             realBoxNumber++;
 
 
-                            for (var i = 0; i < newRandomSizesForStack[boxNumber - 1].countLock; i++)
+                            for (var i = 0; i < sizesForStack[boxNumber - 1].countLock; i++)
                             {
                                 var lockItem = new Lock()
                                 {

@@ -33,12 +33,12 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
                 // one day gives the same text and matches the same row.
                 parameters.Add("@Date", DateTime.Now.Date.ToString());
 
-                var isStatisticFound = await _sqLiteRepository.GetOneAsync<BoxClientStatistic>(@"
+                var statistic = await _sqLiteRepository.GetOneAsync<BoxClientStatistic>(@"
                         SELECT * FROM BoxClientStatistic WHERE BoxId = @BoxId AND Date = @Date COLLATE NOCASE
                     ", parameters);
 
                 // No row yet for this box today: the first use starts the count at 1.
-                if (isStatisticFound == null)
+                if (statistic == null)
                 {
                     parameters.Add("@Id", Guid.NewGuid().ToString());
                     parameters.Add("@QuantityOfUse", 1);
@@ -52,10 +52,10 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
 
 
                 // Pre-increment sends the new count, for example stored 4 becomes 5.
-                parameters.Add("@QuantityOfUse", ++isStatisticFound.QuantityOfUse);
+                parameters.Add("@QuantityOfUse", ++statistic.QuantityOfUse);
                 // Adds this session's minutes to the day's total, for example 30 stored plus 15
                 // gives 45.
-                parameters.Add("@TotalTime", isStatisticFound.TotalTime + totalMinutes);
+                parameters.Add("@TotalTime", statistic.TotalTime + totalMinutes);
 
                 return await _sqLiteRepository.ExecuteNonQueryBoolAsync(@"
                             UPDATE BoxClientStatistic 
