@@ -144,7 +144,7 @@ namespace LuggageBox.BasicStructure.Services
             var hardwareCom = Communicator.GetLocksCommunicator(controller.PortName, controller.SlaveId, controller.FirmwareVersion, controller.CommunicationProtocol);
             if (hardwareCom == null)
             {
-                LoggerHelper.Here(Logger).Information($"BasicStructure BoxService GetAllOpen hardwareCOM == null");
+                Logger.Here().Information($"BasicStructure BoxService GetAllOpen hardwareCOM == null");
                 return 0;
             }
             var result = hardwareCom.GetOpenedLocks();
@@ -181,7 +181,7 @@ namespace LuggageBox.BasicStructure.Services
             } catch (Exception ex)
             {
                 // Logged here and rethrown, so callers still see the failure.
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
                 throw;
             }
         }
@@ -211,7 +211,7 @@ namespace LuggageBox.BasicStructure.Services
             }
             catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
                 throw;
             }
         }
@@ -220,7 +220,7 @@ namespace LuggageBox.BasicStructure.Services
             try
             {
                 if (boxId == Guid.Empty) return false;
-                LoggerHelper.Here(Logger).Information("Box Service Box Found");
+                Logger.Here().Information("Box Service Box Found");
                 // Opens every lock linked to the compartment, one at a time, in the order
                 // returned.
                 var locks = await _locksDataController.GetByBoxIdAsync(boxId);
@@ -230,7 +230,7 @@ namespace LuggageBox.BasicStructure.Services
                     // Raised for each attempt, including a failed one, before the loop decides
                     // whether to stop.
                     OnLockOpen?.Invoke(boxId, lockItem.Id, res);
-                    LoggerHelper.Here(Logger).Information($"BoxService OpenAsync res = {res}");
+                    Logger.Here().Information($"BoxService OpenAsync res = {res}");
                     // Stops at the first failure; locks already opened stay open and later locks
                     // are not tried.
                     if (!res) return false;
@@ -238,7 +238,7 @@ namespace LuggageBox.BasicStructure.Services
                 return true;
             } catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
                 throw;
             }
         }
@@ -258,7 +258,7 @@ namespace LuggageBox.BasicStructure.Services
                 return await _boxesDataController.UpdateAsync(box);
             } catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
                 return false;
             }
         }
@@ -291,7 +291,7 @@ namespace LuggageBox.BasicStructure.Services
             }
             catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
                 return false;
             }
         }
@@ -314,7 +314,7 @@ namespace LuggageBox.BasicStructure.Services
             }
             catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
                 throw;
             }
         }
@@ -334,7 +334,7 @@ namespace LuggageBox.BasicStructure.Services
             }
             catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
                 return false;
             }
         }
@@ -359,7 +359,7 @@ namespace LuggageBox.BasicStructure.Services
             }
             catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
                 return false;
             }
         }
@@ -372,10 +372,10 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                LoggerHelper.Here(Logger).Information($"SetBoxesDisabledByControllerId {controllerId}");
+                Logger.Here().Information($"SetBoxesDisabledByControllerId {controllerId}");
 
                 var locks = await _locksDataController.GetByControllerId(controllerId);
-                LoggerHelper.Here(Logger).Information($"SetBoxesDisabledByControllerId Locks count: {locks.Count()}");
+                Logger.Here().Information($"SetBoxesDisabledByControllerId Locks count: {locks.Count()}");
 
                 foreach (var _lock in locks)
                 {
@@ -397,7 +397,7 @@ namespace LuggageBox.BasicStructure.Services
                     }
                     else
                     {
-                        LoggerHelper.Here(Logger).Information($"BasicStructure BoxService SetBoxesDisabledByControllerId lock.BoxId is empty lockId: {_lock.Id}");
+                        Logger.Here().Information($"BasicStructure BoxService SetBoxesDisabledByControllerId lock.BoxId is empty lockId: {_lock.Id}");
                     }
                 }
 
@@ -407,7 +407,7 @@ namespace LuggageBox.BasicStructure.Services
             }
             catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
             }
         }
         /// <summary>
@@ -418,10 +418,10 @@ namespace LuggageBox.BasicStructure.Services
         {
             try
             {
-                LoggerHelper.Here(Logger).Information($"SetBoxesEnabledByControllerId {controllerId}");
+                Logger.Here().Information($"SetBoxesEnabledByControllerId {controllerId}");
 
                 var locks = await _locksDataController.GetByControllerId(controllerId);
-                LoggerHelper.Here(Logger).Information($"SetBoxesEnabledByControllerId Locks count: {locks.Count()}");
+                Logger.Here().Information($"SetBoxesEnabledByControllerId Locks count: {locks.Count()}");
 
                 foreach (var _lock in locks)
                 {
@@ -436,7 +436,7 @@ namespace LuggageBox.BasicStructure.Services
                     }
                     else
                     {
-                        LoggerHelper.Here(Logger).Information($"BasicStructure BoxService SetBoxesEnabledByControllerId lock.BoxId is empty lockId: {_lock.Id}");
+                        Logger.Here().Information($"BasicStructure BoxService SetBoxesEnabledByControllerId lock.BoxId is empty lockId: {_lock.Id}");
                     }
                 }
 
@@ -446,7 +446,7 @@ namespace LuggageBox.BasicStructure.Services
             }
             catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
             }
         }
         /// <summary>
@@ -458,7 +458,7 @@ namespace LuggageBox.BasicStructure.Services
             try
             {
                 var locks = await _locksDataController.GetAllAsync();
-                LoggerHelper.Here(Logger).Information($"SetEnabledAllBoxes Locks count: {locks.Count()}");
+                Logger.Here().Information($"SetEnabledAllBoxes Locks count: {locks.Count()}");
 
                 foreach (var _lock in locks)
                 {
@@ -471,7 +471,7 @@ namespace LuggageBox.BasicStructure.Services
                     }
                     else
                     {
-                        LoggerHelper.Here(Logger).Information($"BasicStructure BoxService SetEnabledAllBoxes is empty lockId: {_lock.Id}");
+                        Logger.Here().Information($"BasicStructure BoxService SetEnabledAllBoxes is empty lockId: {_lock.Id}");
                     }
                 }
 
@@ -480,7 +480,7 @@ namespace LuggageBox.BasicStructure.Services
             }
             catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
             }
         }
         public async Task<bool> SetDisabledBoxesInStack(Guid stackId, bool isDisable = true)
@@ -505,7 +505,7 @@ namespace LuggageBox.BasicStructure.Services
                 return res;
             } catch (Exception ex)
             {
-                LoggerHelper.Here(Logger).Error(ex, ex.Message);
+                Logger.Here().Error(ex, ex.Message);
                 return false;
             }
         }

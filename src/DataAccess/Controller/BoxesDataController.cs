@@ -209,7 +209,7 @@ public class BoxesDataController
         }
         catch (Exception ex)
         {
-            Logger.Here().Here().Error(ex, ex.Message);
+            Logger.Here().Error(ex, ex.Message);
             throw;
         }
     }

@@ -154,7 +154,7 @@ namespace LuggageBox.BasicStructure.DataAccess.Controller
             }
             catch (Exception e)
             {
-                Logger.Here().Here().Error(e, e.Message);
+                Logger.Here().Error(e, e.Message);
                 
                 throw;
             }

@@ -209,7 +209,7 @@ public class ParcelDataController
         }
         catch (Exception e)
         {
-            Logger.Here().Here().Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }
@@ -236,7 +236,7 @@ public class ParcelDataController
         }
         catch (Exception e)
         {
-            Logger.Here().Here().Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }
@@ -265,7 +265,7 @@ public class ParcelDataController
         }
         catch (Exception e)
         {
-            Logger.Here().Here().Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }

@@ -193,7 +193,7 @@ public class ParcelItemDataController
         }
         catch (Exception exception)
         {
-            Logger.Here().Here().Error(exception, exception.Message);
+            Logger.Here().Error(exception, exception.Message);
             throw;
         }
     }
@@ -221,7 +221,7 @@ public class ParcelItemDataController
         }
         catch (Exception exception)
         {
-            Logger.Here().Here().Error(exception, exception.Message);
+            Logger.Here().Error(exception, exception.Message);
             throw;
         }
     }

@@ -193,7 +193,7 @@ public class ReasonDataController
         }
         catch (Exception ex)
         {
-            Logger.Here().Here().Error(ex, ex.Message);
+            Logger.Here().Error(ex, ex.Message);
             throw;
         }
     }
@@ -216,7 +216,7 @@ public class ReasonDataController
         }
         catch (Exception ex)
         {
-            Logger.Here().Here().Error(ex, ex.Message);
+            Logger.Here().Error(ex, ex.Message);
             throw;
         }
     }
