@@ -352,7 +352,7 @@ namespace LuggageBox.BasicStructure.Services
                     box.OpenTime = openTime;
                     // Updates run concurrently; their individual results are not checked, so the
                     // method returns true unless one of them throws.
-                    tasks.Add(_boxesDataController.UpdateAsync((BoxBase)box));
+                    tasks.Add(_boxesDataController.UpdateAsync(box));
                 }
                 await Task.WhenAll(tasks);
                 return true;

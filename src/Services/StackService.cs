@@ -568,7 +568,7 @@ namespace LuggageBox.BasicStructure.Services
                         Number = stackNumber,
                         Options = "{}",
                         OrderBy = stackNumber,
-                        Type = 1
+                        Type = StackType.Default
                     };
 
                     await _stacksDataController.InsertOrUpdateAsync(stack);
@@ -731,7 +731,7 @@ namespace LuggageBox.BasicStructure.Services
                         Number = stackNumber,
                         Options = "{}",
                         OrderBy = stackNumber,
-                        Type = 1
+                        Type = StackType.Default
                     };
 
                     await _stacksDataController.InsertOrUpdateAsync(stack);
@@ -1008,7 +1008,7 @@ namespace LuggageBox.BasicStructure.Services
                         Number = stackNumber,
                         Options = "{}",
                         OrderBy = stackNumber,
-                        Type = 1
+                        Type = StackType.Default
                     };
 
                     await _stacksDataController.InsertOrUpdateAsync(stack);
